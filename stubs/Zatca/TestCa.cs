@@ -63,7 +63,7 @@ public sealed class TestCa
             { why = "The CSR key must be an ECDSA secp256k1 key"; return null; }
             return csr;
         }
-        catch (Exception e) { why = "The CSR cannot be read: " + e.Message; return null; }
+        catch (Exception e) { why = "The CSR cannot be read: " + e.Message.Split('\n')[0]; return null; }
     }
 
     public Csid Issue(Pkcs10CertificationRequest csr, bool production)
