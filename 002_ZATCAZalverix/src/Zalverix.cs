@@ -143,6 +143,7 @@ namespace ZATCA.Zalverix.Entity
 }
 namespace ZATCA.Zalverix.Entity.Shared
 {
+    using System;
     public class CompanyInfo
     {
         public string Compony_Name { get; set; }
@@ -343,7 +344,6 @@ namespace ZATCA.Zalverix.DBL
     using ZATCA.Zalverix;
     using ZATCA.Zalverix.Entity;
     using ZATCA.Zalverix.Entity.Shared;
-    using ZATCA.Zalverix.TEX;
     using static System.Net.Mime.MediaTypeNames;
     public class Certificate
     {

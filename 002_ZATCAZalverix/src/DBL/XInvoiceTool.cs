@@ -1,4 +1,3 @@
-using Zalverix.ZATCA.SDK.BLL;
 using System.IO;
 using System.Xml;
 using Chilkat;

@@ -8,7 +8,6 @@ using System.Xml.Serialization;
 using UblSharp;
 using UblSharp.CoreComponentTypes;
 using UblSharp.UnqualifiedDataTypes;
-using UblSharp.CommonBasicComponents;
 using UblSharp.CommonAggregateComponents;
 using UblSharp.CommonExtensionComponents;
 using ZATCA.Zalverix.Entity;
@@ -49,7 +48,7 @@ namespace ZATCA.Zalverix.DBL
         /// the invoice is reported or cleared. Returns WebAPI.Msg, which is set by whichever call
         /// ran.
         /// </summary>
-        public validationModel CreateXML(int ISSYEAR, int MOVMNT, int BOOKNO, int INVNO, char INVTYPE, string PIH, int ICV, bool Check, bool OnBoarding, CSR CerData)
+        public validationModel CreateXML(int ISSYEAR, int MOVMNT, int BOOKNO, int INVNO, char INVTYPE, string PIH, int ICV, bool Check, bool OnBoarding, Entity.CSR CerData)
         {
            
             string path = "";
@@ -98,7 +97,7 @@ namespace ZATCA.Zalverix.DBL
         /// Like CreateXML but never submits. It always adds a QR code whatever the type and returns
         /// the built Invoice.
         /// </summary>
-        public Invoice  CreateEInvoice(int ISSYEAR, int MOVMNT, int BOOKNO, int INVNO, string PIH, int ICV,  char INVTYPE, CSR CerData)
+        public Invoice  CreateEInvoice(int ISSYEAR, int MOVMNT, int BOOKNO, int INVNO, string PIH, int ICV,  char INVTYPE, Entity.CSR CerData)
         {
 
             string path = "";
