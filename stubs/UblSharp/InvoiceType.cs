@@ -56,8 +56,12 @@ namespace UblSharp
         public static void Save<T>(this T document, string fileName) where T : class
         {
             var settings = new XmlWriterSettings { Encoding = new UTF8Encoding(false), Indent = true };
+            // The root's namespace is the default one; the document's own Xmlns declares the prefixes (no xsi/xsd).
+            var root = (XmlRootAttribute)System.Attribute.GetCustomAttribute(typeof(T), typeof(XmlRootAttribute));
+            var ns = new XmlSerializerNamespaces();
+            ns.Add("", root?.Namespace ?? "");
             using (var writer = XmlWriter.Create(fileName, settings))
-                new XmlSerializer(typeof(T)).Serialize(writer, document);
+                new XmlSerializer(typeof(T)).Serialize(writer, document, ns);
         }
     }
 }
