@@ -147,7 +147,7 @@ namespace Tests.Zatca
             Assert.Equal("C=SA,OU=Riyadh Branch,O=شركة الاختبار,CN=EGS1", req.GetCertificationRequestInfo().Subject.ToString());
 
             var ext = X509Extensions.GetInstance(Asn1Set.GetInstance(AttributePkcs.GetInstance(req.GetCertificationRequestInfo().Attributes[0]).AttrValues)[0]);
-            Assert.Equal("PREZATCA-Code-Signing", DerStringBase(ext.GetExtension(new DerObjectIdentifier("1.3.6.1.4.1.311.20.2"))));
+            Assert.Equal("PREZATCA-Code-Signing", ExtensionText(ext.GetExtension(new DerObjectIdentifier("1.3.6.1.4.1.311.20.2"))));
             var dn = X509Name.GetInstance(GeneralNames.GetInstance(ext.GetExtension(X509Extensions.SubjectAlternativeName).GetParsedValue()).GetNames()[0].Name);
             string Rdn(string oid) => (string)dn.GetValueList(new DerObjectIdentifier(oid))[0];
             Assert.StartsWith("1-", Rdn("2.5.4.4"));
@@ -163,7 +163,7 @@ namespace Tests.Zatca
             r.Cer = Issue(req, out var issued);
             var loaded = Certificate.Load(r);
             Assert.Equal(issued, new X509CertificateParser().ReadCertificate(Encoding.ASCII.GetBytes(loaded.ExportCertPem())));
-            var key = (AsymmetricCipherKeyPairOrKey(new PemReader(new StringReader(loaded.GetPrivateKeyPem())).ReadObject()));
+            var key = EcKey(new PemReader(new StringReader(loaded.GetPrivateKeyPem())).ReadObject());
             Assert.Equal(d, key.D);
         }
 
@@ -239,9 +239,9 @@ namespace Tests.Zatca
             return Convert.ToBase64String(Encoding.ASCII.GetBytes(Convert.ToBase64String(cert.GetEncoded())));
         }
 
-        private static string DerStringBase(X509Extension e) => ((IAsn1String)Asn1Object.FromByteArray(e.Value.GetOctets())).GetString();
+        private static string ExtensionText(X509Extension e) => ((IAsn1String)Asn1Object.FromByteArray(e.Value.GetOctets())).GetString();
 
-        private static ECPrivateKeyParameters AsymmetricCipherKeyPairOrKey(object o) =>
+        private static ECPrivateKeyParameters EcKey(object o) =>
             (ECPrivateKeyParameters)((o as Org.BouncyCastle.Crypto.AsymmetricCipherKeyPair)?.Private ?? o);
 
         private static byte[] UrlBase64(string s)
