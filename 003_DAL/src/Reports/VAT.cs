@@ -175,7 +175,7 @@ WHERE d.Transaction_ID IN (SELECT t.Transaction_ID FROM dbo.TransactionsTable t
                 decimal.TryParse(r["TAX1AMT"].ToString(), out taxAmount);
                 decimal.TryParse(r["Transaction_Amount"].ToString(), out amount);
 
-                // TotalDue includes the header TAX1AMT.
+                // The reported Transaction_Amount includes the header TAX1AMT.
                 amount += taxAmount;
                 decimal.TryParse(r["VATLIN"].ToString(), out grossAmount);
                 decimal.TryParse(r["VATAMT"].ToString(), out vatAmount);
@@ -196,13 +196,13 @@ WHERE d.Transaction_ID IN (SELECT t.Transaction_ID FROM dbo.TransactionsTable t
                     grossAmount *= -1;
 
                 int transactionID = Convert.ToInt32(r["TRID"]);
-                // When the transaction has detail lines, SignedVATAmount is bucket [0], not the
+                // When the transaction has detail lines, VATAMT is bucket [0], not the
                 // header VATAMT. Without detail lines, the header VATAMT is used and every
                 // category amount is 0.
                 decimal[] details = lineDetails.ContainsKey(transactionID) ? lineDetails[transactionID] : new decimal[5];
                 bool hasExactDetails = lineDetails.ContainsKey(transactionID);
                 // Same operation set as the negation above, so the signed columns agree in sign
-                // with TotalDue.
+                // with Transaction_Amount.
                 decimal signMultiplier = (movmnt == 2 || movmnt == 4 || movmnt == 20 || movmnt == 27 || movmnt == 30) ? -1m : 1m;
                 decimal signedVatAmount = hasExactDetails ? details[0] * signMultiplier : vatAmount;
                 decimal zeroPart = hasExactDetails ? details[1] : 0, exemptPart = hasExactDetails ? details[2] : 0, otherPart = hasExactDetails ? details[3] : 0, outsidePart = hasExactDetails ? details[4] : 0;
@@ -212,20 +212,20 @@ WHERE d.Transaction_ID IN (SELECT t.Transaction_ID FROM dbo.TransactionsTable t
                         MOVMNT = r["MOVMNT"],
                         TransName = r["TransName"],
                         INVNO = r["INVNO"],
-                        StakeHolder = stakeHolder,
+                        Ref = stakeHolder,
                         ISSDAT = r["ISSDAT"],
-                        TDESC = r["Transaction_Title"],
-                        TotalDue = amount,
-                        SignedVATAmount = signedVatAmount,
-                        TaxablePartnerAmount = zeroPart * signMultiplier,
-                        ExportZeroAmount = exemptPart * signMultiplier,
-                        ExemptAmount = otherPart * signMultiplier,
-                        OutsideScopeAmount = outsidePart * signMultiplier,
-                        CashAmount = zeroPart * signMultiplier,
-                        Gross = grossAmount,
+                        Transaction_Title = r["Transaction_Title"],
+                        Transaction_Amount = amount,
+                        VATAMT = signedVatAmount,
+                        ZEROAMT = zeroPart * signMultiplier,
+                        EXEMPTAMT = exemptPart * signMultiplier,
+                        VATREVIEWAMT = otherPart * signMultiplier,
+                        OUTSCOPEAMT = outsidePart * signMultiplier,
+                        NOTVATAMT = zeroPart * signMultiplier,
+                        VATLIN = grossAmount,
                         VATNO = r["VATNO"],
                         VATNAME = r["VATNAME"],
-                        vatopr = r["vatopr"]
+                        VATOPR = r["vatopr"]
                     });
             }
 
