@@ -478,7 +478,7 @@ GO
 
 -- Invoice lines with their header; QtyinUnite is the line's units per package.
 CREATE VIEW QTransactionDetails AS
-SELECT d.*, d.Unit_Qty AS QtyinUnite, h.Transaction_Dates, h.IsPosted, h.issyear, h.Transaction_No
+SELECT d.*, d.Unit_Qty AS QtyinUnite, h.Transaction_Dates, h.IsPosted, h.Transaction_No
 FROM TransactionsDetailsTable d
 JOIN TransactionsTable h ON h.Transaction_ID = d.Transaction_ID;
 GO
