@@ -89,7 +89,7 @@ namespace SqlServerStandIn
         {
             if (s.Sub != null)
             {
-                sql = "(" + Query(s.Sub, parent, out var sc, true) + ") AS " + Q(s.Alias ?? "_");
+                sql = "(" + Query(s.Sub, parent, out var sc) + ") AS " + Q(s.Alias ?? "_");
                 return sc;
             }
             var o = ses.Obj(s.Table);

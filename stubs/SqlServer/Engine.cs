@@ -37,6 +37,21 @@ namespace SqlServerStandIn
         }
 
         public static Db Get(string name) { lock (all) { if (!all.TryGetValue(name, out var d)) all[name] = d = new Db(name); return d; } }
+
+        public static void Create(string name)
+        {
+            var d = Get(name);
+            if (System.IO.File.Exists(d.File)) throw new SqlError(1801, "Database '" + name + "' already exists. Choose a different database name.");
+            using (var cn = new SqliteConnection("Data Source=" + d.File + ";Pooling=False")) { cn.Open(); }
+        }
+
+        public static void Drop(string name)
+        {
+            var d = Get(name);
+            if (!System.IO.File.Exists(d.File)) throw new SqlError(3701, "Cannot drop the database '" + name + "', because it does not exist or you do not have permission.", 1, 11);
+            lock (all) all.Remove(name);
+            foreach (var f in new[] { d.File, d.File + "-wal", d.File + "-shm" }) System.IO.File.Delete(f);
+        }
     }
 
     sealed partial class Session : IDisposable
@@ -144,7 +159,7 @@ namespace SqlServerStandIn
             var fr = new Frame { InProc = true };
             foreach (var d in decls)
             {
-                var a = args.FirstOrDefault(x => string.Equals(x.Name, d.Name, StringComparison.OrdinalIgnoreCase));
+                var a = args.FirstOrDefault(x => string.Equals(x.Name, d.Name, StringComparison.OrdinalIgnoreCase) && !x.IsDefault);
                 object v;
                 if (a != null) v = TType.Conv(a.V, d.T, a.T);
                 else if (d.Default != null) v = Eval(d.Default, fr).V;
@@ -154,7 +169,7 @@ namespace SqlServerStandIn
             var stmts = new Parser(sql).ParseBatch();
             try { foreach (var st in stmts) Exec(st, fr); }
             catch (ReturnEx) { }
-            foreach (var a in args.Where(x => x.Out)) { var v = fr.Vars[a.Name]; a.V = TType.Conv(v.V, a.T, v.T); }
+            foreach (var a in args.Where(x => x.Out && fr.Vars.ContainsKey(x.Name ?? ""))) { var v = fr.Vars[a.Name]; a.V = TType.Conv(v.V, a.T, v.T); }
         }
 
         public long CallProc(string name, List<Arg> args)
@@ -339,10 +354,12 @@ namespace SqlServerStandIn
                 case CreateIndexS ix:
                     NonQuery("CREATE " + (ix.Unique ? "UNIQUE " : "") + "INDEX IF NOT EXISTS " + Emitter.Q(ix.Table + "_" + ix.Name) + " ON " + Emitter.Q(ix.Table) + " (" + string.Join(", ", ix.Cols.Select(Emitter.Q)) + ")");
                     break;
+                case CreateDbS cd: Db.Create(cd.Name); break;
                 case DropS d:
                     foreach (var n in d.Names)
                     {
                         if (d.Kind == "INDEX") continue;
+                        if (d.Kind == "DATABASE") { if (!d.IfExists || System.IO.File.Exists(Db.Get(n).File)) Db.Drop(n); continue; }
                         var o = Obj(n);
                         if (o == null || (d.Kind == "TABLE" ? 'U' : d.Kind == "VIEW" ? 'V' : 'P') != o.Kind)
                         {

@@ -159,6 +159,7 @@ namespace SqlServerStandIn
     sealed class ProcParam { public string Name; public TType T; public Expr Default; public bool Out; }
     sealed class CreateProcS : Stmt { public string Name; public List<ProcParam> Params = new List<ProcParam>(); public BlockS Body; }
     sealed class CreateIndexS : Stmt { public string Name, Table; public bool Unique; public List<string> Cols = new List<string>(); }
+    sealed class CreateDbS : Stmt { public string Name; }
     sealed class DropS : Stmt { public string Kind; public List<string> Names = new List<string>(); public bool IfExists; }
 
     sealed class Parser
@@ -200,6 +201,7 @@ namespace SqlServerStandIn
             {
                 while (AcceptOp(";")) { }
                 if (Cur.T == T.End) return r;
+                if (r.Count == 0 && i == 0 && (Cur.T == T.Id && !StmtKw.Contains(Cur.V) || Cur.T == T.QId)) { var x = Exec(false); x.Line = Cur.Line; r.Add(x); continue; }
                 r.Add(Statement());
             }
         }
@@ -417,9 +419,10 @@ namespace SqlServerStandIn
             return s;
         }
 
-        Stmt Exec()
+        Stmt Exec(bool kw = true)
         {
-            i++; var s = new ExecS();
+            if (kw) i++;
+            var s = new ExecS();
             if (Cur.T == T.Var && Peek().IsOp("=")) { s.RetVar = Cur.V; i += 2; }
             s.Proc = ObjName();
             if (Cur.T == T.End || Op(";") || Cur.T == T.Id && StmtKw.Contains(Cur.V)) return s;
@@ -477,7 +480,8 @@ namespace SqlServerStandIn
                 p.Body = new BlockS { Body = ParseBatch() };
                 return p;
             }
-            if (AcceptKw("DATABASE") || AcceptKw("SCHEMA")) { Ident(); SkipRest(); return new NoopS(); }
+            if (AcceptKw("DATABASE")) { var cd = new CreateDbS { Name = Ident() }; SkipRest(); return cd; }
+            if (AcceptKw("SCHEMA")) { Ident(); SkipRest(); return new NoopS(); }
             throw Err();
         }
 

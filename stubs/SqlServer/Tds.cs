@@ -365,7 +365,7 @@ namespace SqlServerStandIn
                     int b = s.ReadByte();
                     if (b == 0x80 || b == 0xFF || b == 0xFE) break;
                     s.Position--;
-                    var a = new Arg { Name = BVar(r) }; a.Out = (r.ReadByte() & 1) != 0;
+                    var a = new Arg { Name = BVar(r) }; int st = r.ReadByte(); a.Out = (st & 1) != 0; a.IsDefault = (st & 2) != 0;
                     (a.T, a.V) = ReadValue(r);
                     if (a.Name == "") a.Name = null;
                     args.Add(a);
