@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using DBL;
-using ApiClient.Dtos;
 
 namespace ZalveRix.DB
 {
