@@ -47,8 +47,8 @@ namespace SqlServerStandIn
             return p;
         }
 
-        string Conv(string sql, TType to, TType from, string style = "NULL", bool tryMode = false)
-            => "tsql_conv(" + Str(to.ToString()) + "," + sql + "," + style + "," + (tryMode ? 1 : 0) + "," + Str(from.ToString()) + ")";
+        string Conv(string sql, TType to, TType from, bool tryMode = false)
+            => "tsql_conv(" + Str(to.ToString()) + "," + sql + "," + (tryMode ? 1 : 0) + "," + Str(from.ToString()) + ")";
 
         // ---------------- queries ----------------
         public string Query(Query q, Scope parent, out List<Col> cols, bool forceAlias = false)
@@ -93,7 +93,7 @@ namespace SqlServerStandIn
                 return sc;
             }
             var o = ses.Obj(s.Table);
-            sql = Q(Session.Strip(s.Table)) + (s.Alias != null ? " AS " + Q(s.Alias) : "");
+            sql = Q(s.Table) + (s.Alias != null ? " AS " + Q(s.Alias) : "");
             return o?.Cols;
         }
 
@@ -103,7 +103,7 @@ namespace SqlServerStandIn
             foreach (var s in from)
             {
                 var cols = SourceCols(s, out string sql, sc.Parent);
-                sc.Srcs.Add((s.Alias ?? Session.Strip(s.Table ?? ""), Session.Strip(s.Table ?? ""), cols));
+                sc.Srcs.Add((s.Alias ?? s.Table, s.Table, cols));
                 sqls.Add(sql);
             }
             var sb = new StringBuilder();
@@ -172,7 +172,6 @@ namespace SqlServerStandIn
                                 return (l.Text, new TType(K.Decimal, 0, Math.Max(p, 1), s));
                             }
                         case double f: return (l.Text, TType.Float);
-                        case byte[] b: return (l.Text, new TType(K.VarBinary, b.Length));
                         case string str: return (Str(str), new TType(l.N ? K.NVarChar : K.VarChar, Math.Max(1, str.Length)));
                     }
                     break;
@@ -233,7 +232,7 @@ namespace SqlServerStandIn
                 case Cast c:
                     {
                         var x = E(c.E, sc);
-                        return (Conv(x.S, c.To, x.T, c.Style != null ? E(c.Style, sc).S : "NULL", c.Try), c.To);
+                        return (Conv(x.S, c.To, x.T, c.Try), c.To);
                     }
                 case Star _: return ("*", TType.Unknown);
             }
@@ -248,10 +247,6 @@ namespace SqlServerStandIn
                 case "@@ROWCOUNT": return (Bind("__rowcount", fr.RowCount), TType.Int);
                 case "@@IDENTITY": return (Bind("__identity", ses.Identity), TType.Identity);
                 case "@@TRANCOUNT": return (Bind("__trancount", (long)ses.TranCount), TType.Int);
-                case "@@ERROR": return (Bind("__error", (long)(fr.Caught?.Number ?? 0)), TType.Int);
-                case "@@SPID": return (Bind("__spid", 51L), TType.Int);
-                case "@@VERSION": return (Str("SQL Server stand-in on SQLite"), TType.NVarChar);
-                case "@@SERVERNAME": case "@@SERVICENAME": return (Str("localhost"), TType.NVarChar);
             }
             if (!fr.Vars.TryGetValue(name, out var v)) throw new SqlError(137, "Must declare the scalar variable \"" + name + "\".");
             var sbn = new StringBuilder("v_");
@@ -288,7 +283,6 @@ namespace SqlServerStandIn
                         return ("tsql_add(" + l.S + ", " + r.S + ")", l.T.Known ? l.T : r.T);
                     if (l.T.IsDate && r.T.IsNumeric) return ("tsql_dateadd('day', " + r.S + ", " + l.S + ")", l.T);
                     goto default;
-                case "^": return ("tsql_xor(" + l.S + ", " + r.S + ")", TType.Common(l.T, r.T, "^"));
                 default:
                     return ("(" + l.S + " " + b.Op + " " + r.S + ")", TType.Common(l.T, r.T, b.Op));
             }
@@ -309,69 +303,29 @@ namespace SqlServerStandIn
                 case "NULLIF": return ("nullif(" + A(0) + ", " + Coerce(a[1], T0) + ")", T0);
                 case "IIF": return ("(CASE WHEN " + A(0) + " THEN " + A(1) + " ELSE " + A(2) + " END)", TType.Common(a[1].T, a[2].T));
                 case "LEN": return ("length(rtrim(" + A(0) + "))", TType.Int);
-                case "DATALENGTH": return ("length(" + A(0) + ")", TType.Int);
                 case "SUBSTRING": return ("substr(" + all + ")", StrOf(T0));
-                case "LEFT": return ("substr(" + A(0) + ", 1, " + A(1) + ")", StrOf(T0));
-                case "RIGHT": return ("substr(" + A(0) + ", -(" + A(1) + "))", StrOf(T0));
                 case "UPPER": case "LOWER": case "LTRIM": case "RTRIM": case "TRIM": case "REPLACE":
                     return (f.Name.ToLowerInvariant() + "(" + all + ")", StrOf(T0));
-                case "CHARINDEX": return ("instr(" + A(1) + ", " + A(0) + ")", TType.Int);
-                case "CONCAT": return ("(" + string.Join(" || ", a.Select(x => "ifnull(" + x.S + ", '')")) + ")", TType.NVarChar);
-                case "REPLICATE": return ("tsql_replicate(" + all + ")", StrOf(T0));
-                case "SPACE": return ("tsql_replicate(' ', " + A(0) + ")", new TType(K.VarChar));
-                case "ABS": case "SIGN": return (f.Name.ToLowerInvariant() + "(" + A(0) + ")", T0);
+                case "ABS": return ("abs(" + A(0) + ")", T0);
                 case "ROUND": return ("round(" + A(0) + ", " + A(1) + ")", T0);
-                case "CEILING": case "FLOOR": case "POWER": case "SQRT": case "ISNUMERIC":
-                    return ("tsql_" + f.Name.ToLowerInvariant() + "(" + all + ")", f.Name == "SQRT" ? TType.Float : f.Name == "ISNUMERIC" ? TType.Int : T0);
                 case "GETDATE": case "SYSDATETIME": return ("tsql_now(0)", TType.DateTime);
                 case "GETUTCDATE": case "SYSUTCDATETIME": return ("tsql_now(1)", TType.DateTime);
                 case "NEWID": return ("tsql_newid()", TType.Guid);
                 case "SCOPE_IDENTITY": return (Bind("__scope_identity", fr.ScopeIdentity), TType.Identity);
                 case "OBJECT_ID": return ("tsql_object_id(" + A(0) + ", " + (a.Count > 1 ? A(1) : "NULL") + ")", TType.Int);
-                case "DB_NAME": return (Str(ses.DbName), TType.NVarChar);
-                case "USER_NAME": case "SUSER_SNAME": case "SUSER_NAME": case "CURRENT_USER": return (Str("dbo"), TType.NVarChar);
-                case "HOST_NAME": case "APP_NAME": return (Str("localhost"), TType.NVarChar);
                 case "DATEDIFF": return ("tsql_datediff(" + all + ")", TType.Int);
                 case "DATEADD": return ("tsql_dateadd(" + all + ")", a[2].T.IsDate ? a[2].T : TType.DateTime);
-                case "DATEPART": return ("tsql_datepart(" + all + ")", TType.Int);
-                case "YEAR": case "MONTH": case "DAY": return ("tsql_datepart('" + f.Name.ToLowerInvariant() + "', " + A(0) + ")", TType.Int);
-                case "EOMONTH": return ("tsql_eomonth(" + A(0) + ")", TType.Date);
-                case "DATEFROMPARTS": return ("tsql_conv('date', printf('%04d%02d%02d', " + all + "), NULL, 0, 'varchar')", TType.Date);
-                case "ERROR_MESSAGE": return (Bind("__errmsg", fr.Caught?.Message), TType.NVarChar);
-                case "ERROR_NUMBER": return (Bind("__errnum", (long?)fr.Caught?.Number), TType.Int);
-                case "ERROR_STATE": return (Bind("__errstate", (long?)fr.Caught?.State), TType.Int);
-                case "ERROR_SEVERITY": return (Bind("__errsev", (long?)fr.Caught?.Class), TType.Int);
-                case "ERROR_LINE": return (Bind("__errline", (long?)fr.Caught?.Line), TType.Int);
-                case "ERROR_PROCEDURE": return (Bind("__errproc", fr.Caught?.Proc), TType.NVarChar);
                 case "COUNT": case "COUNT_BIG":
-                    return ("count(" + (f.StarArg ? "*" : (f.Distinct ? "DISTINCT " : "") + all) + ")" + Over(f, sc), f.Name == "COUNT" ? TType.Int : TType.BigInt);
+                    return ("count(" + (f.StarArg ? "*" : (f.Distinct ? "DISTINCT " : "") + all) + ")", f.Name == "COUNT" ? TType.Int : TType.BigInt);
                 case "SUM": case "AVG":
                     {
                         TType t = T0.K == K.Decimal ? new TType(K.Decimal, 0, 38, f.Name == "AVG" ? Math.Max(T0.S, 6) : T0.S)
-                            : T0.K == K.Bit || T0.K == K.TinyInt || T0.K == K.SmallInt ? TType.Int : T0;
-                        return (f.Name.ToLowerInvariant() + "(" + (f.Distinct ? "DISTINCT " : "") + all + ")" + Over(f, sc), t);
+                            : T0.K == K.Bit ? TType.Int : T0;
+                        return (f.Name.ToLowerInvariant() + "(" + (f.Distinct ? "DISTINCT " : "") + all + ")", t);
                     }
-                case "MIN": case "MAX": return (f.Name.ToLowerInvariant() + "(" + all + ")" + Over(f, sc), T0);
-                case "STRING_AGG": return ("group_concat(" + all + ")", TType.NVarMax);
-                case "ROW_NUMBER": case "RANK": case "DENSE_RANK": return (f.Name.ToLowerInvariant() + "()" + Over(f, sc), TType.BigInt);
-                case "DEFAULT": return ("NULL", TType.Null);
+                case "MIN": case "MAX": return (f.Name.ToLowerInvariant() + "(" + all + ")", T0);
             }
             return (f.Name.ToLowerInvariant() + "(" + all + ")", TType.Unknown);
-        }
-
-        string Over(Func f, Scope sc)
-        {
-            if (f.OverExprs == null) return "";
-            var sb = new StringBuilder(" OVER ("); int k = 0;
-            if (f.Over == "P") { var p = new List<string>(); while (f.OverExprs[k] != null) p.Add(E(f.OverExprs[k++], sc).S); sb.Append("PARTITION BY ").Append(string.Join(", ", p)).Append(' '); }
-            k++;
-            if (k < f.OverExprs.Count)
-            {
-                var o = new List<string>();
-                for (; k < f.OverExprs.Count; k += 2) o.Add(E(f.OverExprs[k], sc).S + " " + ((Lit)f.OverExprs[k + 1]).V);
-                sb.Append("ORDER BY ").Append(string.Join(", ", o));
-            }
-            return sb.Append(')').ToString();
         }
 
         // ---------------- data changes ----------------
@@ -384,27 +338,19 @@ namespace SqlServerStandIn
             if (s.Rows != null)
             {
                 if (names == null) throw new SqlError(208, "Invalid object name '" + s.Table + "'.");
-                if (s.Rows.Count > 1 || s.Rows[0].All(x => !(x is Func fx && fx.Name == "DEFAULT")))
+                var rows = s.Rows.Select(r =>
                 {
-                    var rows = s.Rows.Select(r =>
-                    {
-                        if (r.Count != names.Count) throw new SqlError(110, "There are fewer columns in the INSERT statement than values specified in the VALUES clause.");
-                        var vals = r.Select((x, k) => { var col = ColOf(names[k]); var v = E(x, scope); return col == null ? v.S : Conv(v.S, col.T, v.T); }).ToList();
-                        return vals;
-                    }).ToList();
-                    return InsertSql(s.Table, names, rows, tcols);
-                }
-                var keep = names.Where((n, k) => !(s.Rows[0][k] is Func fx && fx.Name == "DEFAULT")).ToList();
-                var one = s.Rows[0].Where(x => !(x is Func fx && fx.Name == "DEFAULT")).Select((x, k) => { var v = E(x, scope); var col = ColOf(keep[k]); return col == null ? v.S : Conv(v.S, col.T, v.T); }).ToList();
-                return InsertSql(s.Table, keep, new List<List<string>> { one }, tcols);
+                    if (r.Count != names.Count) throw new SqlError(110, "There are fewer columns in the INSERT statement than values specified in the VALUES clause.");
+                    return r.Select((x, k) => { var col = ColOf(names[k]); var v = E(x, scope); return col == null ? v.S : Conv(v.S, col.T, v.T); }).ToList();
+                }).ToList();
+                return InsertSql(s.Table, names, rows, tcols);
             }
-            if (s.Defaults) return InsertSql(s.Table, new List<string>(), new List<List<string>> { new List<string>() }, tcols);
             string q = Query(s.Q, null, out var qc, true);
             if (names == null || qc == null || qc.Count != names.Count)
-                return "INSERT INTO " + Q(Session.Strip(s.Table)) + (s.Cols != null ? " (" + string.Join(", ", s.Cols.Select(Q)) + ")" : "") + " " + q;
+                return "INSERT INTO " + Q(s.Table) + (s.Cols != null ? " (" + string.Join(", ", s.Cols.Select(Q)) + ")" : "") + " " + q;
             var sel = names.Select((n, k) => { var col = ColOf(n); string x = Q("__c" + k); return col == null ? x : Conv(x, col.T, qc[k].T); }).ToList();
             var dflt = Defaults(names, tcols);
-            return "INSERT INTO " + Q(Session.Strip(s.Table)) + " (" + string.Join(", ", names.Concat(dflt.Keys).Select(Q)) + ") SELECT "
+            return "INSERT INTO " + Q(s.Table) + " (" + string.Join(", ", names.Concat(dflt.Keys).Select(Q)) + ") SELECT "
                 + string.Join(", ", sel.Concat(dflt.Values)) + " FROM (" + q + ")";
         }
 
@@ -425,50 +371,27 @@ namespace SqlServerStandIn
         {
             var dflt = Defaults(names, tcols);
             var all = names.Concat(dflt.Keys).ToList();
-            if (all.Count == 0) return "INSERT INTO " + Q(Session.Strip(table)) + " DEFAULT VALUES";
-            return "INSERT INTO " + Q(Session.Strip(table)) + " (" + string.Join(", ", all.Select(Q)) + ") VALUES "
+            return "INSERT INTO " + Q(table) + " (" + string.Join(", ", all.Select(Q)) + ") VALUES "
                 + string.Join(", ", rows.Select(r => "(" + string.Join(", ", r.Concat(dflt.Values)) + ")"));
         }
 
         public string Update(UpdateS s, Session ses)
         {
-            string table = s.Table, alias = null; var from = s.From.ToList(); Expr extra = null;
-            int idx = from.FindIndex(x => x.Table != null && (string.Equals(x.Alias, table, StringComparison.OrdinalIgnoreCase) || x.Alias == null && string.Equals(Session.Strip(x.Table), Session.Strip(table), StringComparison.OrdinalIgnoreCase)));
-            if (idx >= 0)
-            {
-                table = from[idx].Table; alias = from[idx].Alias; extra = from[idx].On; from.RemoveAt(idx);
-                if (idx == 0 && from.Count > 0) { extra = And(extra, from[0].On); from[0] = new Source { Table = from[0].Table, Sub = from[0].Sub, Alias = from[0].Alias, Join = null }; }
-            }
-            var o = ses.Obj(table); var sc = new Scope();
-            sc.Srcs.Add((alias ?? Session.Strip(table), Session.Strip(table), o?.Cols));
-            string fromSql = from.Count > 0 ? Sources(from, sc) : null;
+            var o = ses.Obj(s.Table); var sc = new Scope();
+            sc.Srcs.Add((s.Table, s.Table, o?.Cols));
             var sets = s.Sets.ToList().Select(st =>
             {
-                if (st.Col.StartsWith("@")) throw new SqlError(40000, "Assigning variables in UPDATE is not supported by this stand-in.");
                 var col = o?.Cols.FirstOrDefault(c => string.Equals(c.Name, st.Col, StringComparison.OrdinalIgnoreCase));
-                (string S, TType T) v = st.E is Func fx && fx.Name == "DEFAULT" ? (col?.Default != null ? E(col.Default, sc) : ("NULL", TType.Null)) : E(st.E, sc);
+                var v = E(st.E, sc);
                 return Q(st.Col) + " = " + (col == null ? v.S : Conv(v.S, col.T, v.T));
             });
-            var where = And(extra, s.Where);
-            return "UPDATE " + Q(Session.Strip(table)) + (alias != null ? " AS " + Q(alias) : "") + " SET " + string.Join(", ", sets)
-                + (fromSql != null ? " FROM " + fromSql : "") + (where != null ? " WHERE " + E(where, sc).S : "");
+            return "UPDATE " + Q(s.Table) + " SET " + string.Join(", ", sets) + (s.Where != null ? " WHERE " + E(s.Where, sc).S : "");
         }
-
-        static Expr And(Expr a, Expr b) => a == null ? b : b == null ? a : new Bin { Op = "AND", L = a, R = b };
 
         public string Delete(DeleteS s, Session ses)
         {
-            string t = Session.Strip(s.Table);
-            if (s.From.Count == 0)
-            {
-                var sc = new Scope(); sc.Srcs.Add((t, t, ses.Obj(t)?.Cols));
-                return "DELETE FROM " + Q(t) + (s.Where != null ? " WHERE " + E(s.Where, sc).S : "");
-            }
-            var sc2 = new Scope();
-            string from = Sources(s.From, sc2);
-            var target = s.From.FirstOrDefault(x => string.Equals(x.Alias, s.Table, StringComparison.OrdinalIgnoreCase)) ?? s.From.First(x => x.Table != null && string.Equals(Session.Strip(x.Table), t, StringComparison.OrdinalIgnoreCase));
-            return "DELETE FROM " + Q(Session.Strip(target.Table)) + " WHERE rowid IN (SELECT " + Q(target.Alias ?? Session.Strip(target.Table)) + ".rowid FROM " + from
-                + (s.Where != null ? " WHERE " + E(s.Where, sc2).S : "") + ")";
+            var sc = new Scope(); sc.Srcs.Add((s.Table, s.Table, ses.Obj(s.Table)?.Cols));
+            return "DELETE FROM " + Q(s.Table) + (s.Where != null ? " WHERE " + E(s.Where, sc).S : "");
         }
     }
 }

@@ -15,11 +15,10 @@ namespace SqlServerStandIn
     sealed class Frame
     {
         public Dictionary<string, Var> Vars = new Dictionary<string, Var>(StringComparer.OrdinalIgnoreCase);
-        public object ScopeIdentity; public long RowCount; public SqlError Caught; public bool InProc;
+        public object ScopeIdentity; public long RowCount; public bool InProc;
     }
 
     sealed class ReturnEx : Exception { public object V; }
-    sealed class JumpEx : Exception { public bool Break; }
 
     sealed class Db
     {
@@ -88,8 +87,6 @@ namespace SqlServerStandIn
                 Db.Loaded = true;
             }
         }
-
-        public static string Strip(string name) => name;
 
         public ObjInfo Obj(string name)
         {
@@ -247,7 +244,6 @@ namespace SqlServerStandIn
         {
             try { Exec0(st, fr); }
             catch (ReturnEx) { throw; }
-            catch (JumpEx) { throw; }
             catch (Exception ex)
             {
                 var e = Map(ex);
@@ -304,18 +300,7 @@ namespace SqlServerStandIn
                     }
                 case SetOptS o: if (o.Option == "NOCOUNT") NoCount = o.On; break;
                 case IfS s: if (Cond(s.Cond, fr)) Exec(s.Then, fr); else if (s.Else != null) Exec(s.Else, fr); break;
-                case WhileS w:
-                    while (Cond(w.Cond, fr))
-                    {
-                        try { Exec(w.Body, fr); }
-                        catch (JumpEx j) { if (j.Break) break; }
-                    }
-                    break;
                 case BlockS b: foreach (var x in b.Body) Exec(x, fr); break;
-                case TryS t:
-                    try { Exec(t.Try, fr); }
-                    catch (SqlError e) { fr.Caught = e; Exec(t.Catch, fr); }
-                    break;
                 case ReturnS r:
                     {
                         object v = null;
@@ -324,25 +309,14 @@ namespace SqlServerStandIn
                     }
                 case ThrowS t:
                     {
-                        if (t.Num == null) throw fr.Caught ?? new SqlError(10704, "To rethrow an error, a THROW statement must be used inside a CATCH block.");
                         long num = (long)TType.Conv(Eval(t.Num, fr).V, TType.Int);
                         if (num < 50000) throw new SqlError(35100, "Error number " + num + " in the THROW statement is outside the valid range. Specify an error number in the valid range of 50000 to 2147483647.");
                         var msg = Eval(t.Msg, fr); var state = Eval(t.State, fr);
                         throw new SqlError((int)num, (string)TType.Conv(msg.V, TType.NVarMax, msg.T) ?? "", (int)(long)TType.Conv(state.V, TType.Int));
                     }
-                case RaiseS r:
-                    {
-                        var m = Eval(r.Msg, fr); int sev = (int)(long)TType.Conv(Eval(r.Sev, fr).V, TType.Int), state = (int)(long)TType.Conv(Eval(r.State, fr).V, TType.Int);
-                        var e = new SqlError(50000, Convert.ToString(m.V, TType.Inv), state, sev) { Line = st.Line };
-                        if (sev <= 10) W.Error(e, true); else throw e;
-                        break;
-                    }
-                case PrintS p: { var m = Eval(p.E, fr); W.Error(new SqlError(0, (string)TType.Conv(m.V, TType.NVarMax, m.T) ?? "", 1, 0) { Line = st.Line }, true); break; }
                 case TranS t: Tran(t.Kind); break;
-                case JumpS j: throw new JumpEx { Break = j.Break };
                 case ExecS x: ExecStmt(x, fr); break;
                 case CreateTableS c: CreateTable(c); break;
-                case AlterTableS a: AlterTable(a); break;
                 case CreateViewS v:
                     {
                         if (Obj(v.Name) != null) { NonQuery("DROP VIEW IF EXISTS " + Emitter.Q(v.Name)); }
@@ -351,14 +325,10 @@ namespace SqlServerStandIn
                         Register(v.Name, 'V', cols, null, v.Src); break;
                     }
                 case CreateProcS p: Register(p.Name, 'P', null, p, p.Src); break;
-                case CreateIndexS ix:
-                    NonQuery("CREATE " + (ix.Unique ? "UNIQUE " : "") + "INDEX IF NOT EXISTS " + Emitter.Q(ix.Table + "_" + ix.Name) + " ON " + Emitter.Q(ix.Table) + " (" + string.Join(", ", ix.Cols.Select(Emitter.Q)) + ")");
-                    break;
                 case CreateDbS cd: Db.Create(cd.Name); break;
                 case DropS d:
                     foreach (var n in d.Names)
                     {
-                        if (d.Kind == "INDEX") continue;
                         if (d.Kind == "DATABASE") { if (!d.IfExists || System.IO.File.Exists(Db.Get(n).File)) Db.Drop(n); continue; }
                         var o = Obj(n);
                         if (o == null || (d.Kind == "TABLE" ? 'U' : d.Kind == "VIEW" ? 'V' : 'P') != o.Kind)
@@ -379,22 +349,11 @@ namespace SqlServerStandIn
         {
             var args = x.Args.Select(a =>
             {
-                if (a.E is Func f && f.Name == "DEFAULT") return new Arg { Name = a.Name, IsDefault = true, T = TType.Unknown };
                 var v = Eval(a.E, fr);
                 return new Arg { Name = a.Name, V = v.V, T = v.T, Out = a.Out && a.E is VarRef };
             }).ToList();
-            if (string.Equals(x.Proc, "sp_executesql", StringComparison.OrdinalIgnoreCase))
-            {
-                var decls = args.Count > 1 && args[1].Name == null ? new Parser((string)args[1].V ?? "").ParamDecls() : new List<ProcParam>();
-                var rest = args.Skip(decls.Count > 0 || args.Count > 1 && args[1].Name == null ? 2 : 1).ToList();
-                for (int k = 0; k < rest.Count; k++) if (rest[k].Name == null && k < decls.Count) rest[k].Name = decls[k].Name;
-                ExecuteSql((string)args[0].V, decls, rest);
-            }
-            else
-            {
-                long ret = CallProc(x.Proc, args);
-                if (x.RetVar != null) GetVar(fr, x.RetVar).V = ret;
-            }
+            long ret = CallProc(x.Proc, args);
+            if (x.RetVar != null) GetVar(fr, x.RetVar).V = ret;
             for (int k = 0; k < args.Count; k++)
                 if (args[k].Out) { var v = GetVar(fr, ((VarRef)x.Args[k].E).Name); v.V = TType.Conv(args[k].V, v.T, args[k].T); }
         }
@@ -416,15 +375,6 @@ namespace SqlServerStandIn
                         for (int k = 0; k < core.Items.Count; k++) { var v = GetVar(fr, core.Items[k].Var); v.V = TType.Conv(N(r.GetValue(k)), v.T, cols?[k].T); }
                     }
                 fr.RowCount = n; return;
-            }
-            if (core.Into != null)
-            {
-                string into = core.Into; core.Into = null;
-                string sql = em.Query(q, null, out var cols);
-                if (cols == null) throw new SqlError(40000, "SELECT INTO needs known columns in this stand-in.");
-                CreateTable(new CreateTableS { Name = into, Cols = cols.Select(c => new ColDef { Name = c.Name, T = c.T }).ToList() });
-                long n = NonQuery("INSERT INTO " + Emitter.Q(into) + " " + sql, em.Binds);
-                fr.RowCount = n; Done(fr, 0xC3, n); return;
             }
             string s = em.Query(q, null, out var plan);
             var rows = new List<object[]>(); Col[] outCols;
@@ -467,32 +417,7 @@ namespace SqlServerStandIn
                 defs.Add((ident != null ? "UNIQUE (" : "PRIMARY KEY (") + string.Join(", ", pk.Select(Emitter.Q)) + ")");
             foreach (var u in c.Uniques) defs.Add("UNIQUE (" + string.Join(", ", u.Select(Emitter.Q)) + ")");
             NonQuery("CREATE TABLE " + Emitter.Q(c.Name) + " (" + string.Join(", ", defs) + ")");
-            if (ident != null && ident.Seed != 1)
-                NonQuery("INSERT INTO sqlite_sequence (name, seq) VALUES (@n, @s)", new Dictionary<string, object> { ["@n"] = c.Name, ["@s"] = ident.Seed - 1 });
             Register(c.Name, 'U', cols, null, TableSrc(c.Name, cols));
-        }
-
-        void AlterTable(AlterTableS a)
-        {
-            var o = Obj(a.Name);
-            if (o == null || o.Kind != 'U') throw new SqlError(4902, "Cannot find the object \"" + a.Name + "\" because it does not exist or you do not have permissions.");
-            var cols = o.Cols.ToList();
-            foreach (var d in a.Add)
-            {
-                NonQuery("ALTER TABLE " + Emitter.Q(o.Name) + " ADD COLUMN " + Emitter.Q(d.Name) + " " + d.T.Affinity);
-                cols.Add(new Col(d.Name, d.T) { NotNull = d.NotNull, Default = d.Default, DefaultText = d.DefaultText });
-                if (d.Default != null && d.NotNull)
-                {
-                    var em = new Emitter(this, new Frame()); var v = em.E(d.Default, new Scope());
-                    NonQuery("UPDATE " + Emitter.Q(o.Name) + " SET " + Emitter.Q(d.Name) + " = tsql_conv(" + Emitter.Str(d.T.ToString()) + ", " + v.S + ", NULL, 0, " + Emitter.Str(v.T.ToString()) + ")", em.Binds);
-                }
-            }
-            if (a.DefaultFor != null)
-            {
-                var c = cols.FirstOrDefault(x => string.Equals(x.Name, a.DefaultFor, StringComparison.OrdinalIgnoreCase)) ?? throw new SqlError(1752, "Column '" + a.DefaultFor + "' in table '" + a.Name + "' is invalid for creating a default constraint.");
-                c.Default = a.DefaultE; c.DefaultText = a.DefaultText;
-            }
-            Register(o.Name, 'U', cols, null, TableSrc(o.Name, cols));
         }
     }
 }

@@ -60,14 +60,10 @@ namespace SqlServerStandIn
                 else if (char.IsDigit(ch) || (ch == '.' && i + 1 < n && char.IsDigit(s[i + 1])))
                 {
                     int st = i;
-                    if (ch == '0' && i + 1 < n && (s[i + 1] == 'x' || s[i + 1] == 'X')) { i += 2; while (i < n && Uri.IsHexDigit(s[i])) i++; }
-                    else
-                    {
-                        while (i < n && char.IsDigit(s[i])) i++;
-                        if (i < n && s[i] == '.') { i++; while (i < n && char.IsDigit(s[i])) i++; }
-                        if (i + 1 < n && (s[i] == 'e' || s[i] == 'E') && (char.IsDigit(s[i + 1]) || ((s[i + 1] == '-' || s[i + 1] == '+') && i + 2 < n && char.IsDigit(s[i + 2]))))
-                        { i += 2; while (i < n && char.IsDigit(s[i])) i++; }
-                    }
+                    while (i < n && char.IsDigit(s[i])) i++;
+                    if (i < n && s[i] == '.') { i++; while (i < n && char.IsDigit(s[i])) i++; }
+                    if (i + 1 < n && (s[i] == 'e' || s[i] == 'E') && (char.IsDigit(s[i + 1]) || ((s[i + 1] == '-' || s[i + 1] == '+') && i + 2 < n && char.IsDigit(s[i + 2]))))
+                    { i += 2; while (i < n && char.IsDigit(s[i])) i++; }
                     t.T = T.Num; t.V = s.Substring(st, i - st);
                 }
                 else if (char.IsLetter(ch) || ch == '_' || ch == '@' || ch == '#')
@@ -109,7 +105,7 @@ namespace SqlServerStandIn
     sealed class VarRef : Expr { public string Name; }
     sealed class ColRef : Expr { public string[] Parts; }
     sealed class Star : Expr { public string Qual; }
-    sealed class Func : Expr { public string Name; public List<Expr> Args = new List<Expr>(); public bool Distinct, StarArg; public string Over; public List<Expr> OverExprs; }
+    sealed class Func : Expr { public string Name; public List<Expr> Args = new List<Expr>(); public bool Distinct, StarArg; }
     sealed class Bin : Expr { public string Op; public Expr L, R; }
     sealed class Un : Expr { public string Op; public Expr E; }
     sealed class IsNullE : Expr { public Expr E; public bool Not; }
@@ -119,7 +115,7 @@ namespace SqlServerStandIn
     sealed class Exists : Expr { public Query Sub; }
     sealed class SubQ : Expr { public Query Sub; }
     sealed class Case : Expr { public Expr Operand, Else; public List<(Expr W, Expr T)> Whens = new List<(Expr, Expr)>(); }
-    sealed class Cast : Expr { public Expr E, Style; public TType To; public bool Try; }
+    sealed class Cast : Expr { public Expr E; public TType To; public bool Try; }
 
     // ---------------- queries ----------------
     sealed class SelItem { public Expr E; public string Alias, Var; }
@@ -134,31 +130,24 @@ namespace SqlServerStandIn
     // ---------------- statements ----------------
     abstract class Stmt { public int Line; public string Src; }
     sealed class SelectS : Stmt { public Query Q; }
-    sealed class InsertS : Stmt { public string Table; public List<string> Cols; public List<List<Expr>> Rows; public Query Q; public bool Defaults; }
-    sealed class UpdateS : Stmt { public string Table; public List<(string Col, Expr E)> Sets = new List<(string, Expr)>(); public List<Source> From = new List<Source>(); public Expr Where; }
-    sealed class DeleteS : Stmt { public string Table; public List<Source> From = new List<Source>(); public Expr Where; }
+    sealed class InsertS : Stmt { public string Table; public List<string> Cols; public List<List<Expr>> Rows; public Query Q; }
+    sealed class UpdateS : Stmt { public string Table; public List<(string Col, Expr E)> Sets = new List<(string, Expr)>(); public Expr Where; }
+    sealed class DeleteS : Stmt { public string Table; public Expr Where; }
     sealed class DeclareS : Stmt { public List<(string Name, TType T, Expr Init)> Vars = new List<(string, TType, Expr)>(); }
     sealed class SetVarS : Stmt { public string Name, Op; public Expr E; }
     sealed class SetOptS : Stmt { public string Option; public bool On; }
     sealed class IfS : Stmt { public Expr Cond; public Stmt Then, Else; }
-    sealed class WhileS : Stmt { public Expr Cond; public Stmt Body; }
     sealed class BlockS : Stmt { public List<Stmt> Body = new List<Stmt>(); }
-    sealed class TryS : Stmt { public BlockS Try, Catch; }
     sealed class ReturnS : Stmt { public Expr E; }
     sealed class ThrowS : Stmt { public Expr Num, Msg, State; }
-    sealed class RaiseS : Stmt { public Expr Msg, Sev, State; }
     sealed class TranS : Stmt { public string Kind; }
-    sealed class JumpS : Stmt { public bool Break; }
     sealed class NoopS : Stmt { }
-    sealed class PrintS : Stmt { public Expr E; }
     sealed class ExecS : Stmt { public string Proc, RetVar; public List<(string Name, Expr E, bool Out)> Args = new List<(string, Expr, bool)>(); }
-    sealed class ColDef { public string Name; public TType T; public bool Identity, NotNull, Pk, Unique; public long Seed = 1; public Expr Default; public string DefaultText; }
+    sealed class ColDef { public string Name; public TType T; public bool Identity, NotNull, Pk, Unique; public Expr Default; public string DefaultText; }
     sealed class CreateTableS : Stmt { public string Name; public List<ColDef> Cols = new List<ColDef>(); public List<string> Pk = new List<string>(); public List<List<string>> Uniques = new List<List<string>>(); }
-    sealed class AlterTableS : Stmt { public string Name; public List<ColDef> Add = new List<ColDef>(); public string DefaultFor, DefaultText; public Expr DefaultE; }
     sealed class CreateViewS : Stmt { public string Name; public Query Q; public List<string> ColNames; }
     sealed class ProcParam { public string Name; public TType T; public Expr Default; public bool Out; }
     sealed class CreateProcS : Stmt { public string Name; public List<ProcParam> Params = new List<ProcParam>(); public BlockS Body; }
-    sealed class CreateIndexS : Stmt { public string Name, Table; public bool Unique; public List<string> Cols = new List<string>(); }
     sealed class CreateDbS : Stmt { public string Name; }
     sealed class DropS : Stmt { public string Kind; public List<string> Names = new List<string>(); public bool IfExists; }
 
@@ -170,7 +159,7 @@ namespace SqlServerStandIn
 
         static readonly HashSet<string> StmtKw = new HashSet<string>(StringComparer.OrdinalIgnoreCase) {
             "SELECT","INSERT","UPDATE","DELETE","DECLARE","SET","IF","ELSE","WHILE","BEGIN","END","RETURN","THROW","RAISERROR","PRINT",
-            "EXEC","EXECUTE","COMMIT","ROLLBACK","CREATE","ALTER","DROP","TRUNCATE","USE","WITH","BREAK","CONTINUE","MERGE","GO" };
+            "EXEC","EXECUTE","COMMIT","ROLLBACK","CREATE","ALTER","DROP","TRUNCATE","USE","WITH","MERGE","GO" };
         static readonly HashSet<string> Reserved = new HashSet<string>(StmtKw, StringComparer.OrdinalIgnoreCase) {
             "FROM","WHERE","GROUP","ORDER","HAVING","UNION","EXCEPT","INTERSECT","INTO","ON","JOIN","INNER","LEFT","RIGHT","FULL","CROSS",
             "OUTER","AS","AND","OR","NOT","WHEN","THEN","CASE","OPTION","VALUES","OUTPUT","FOR","BY","IS","IN","LIKE","BETWEEN","NULL","APPLY" };
@@ -223,7 +212,6 @@ namespace SqlServerStandIn
                 case "INSERT": return Insert();
                 case "UPDATE": return Update();
                 case "DELETE": return Delete();
-                case "TRUNCATE": i++; ExpectKw("TABLE"); return new DeleteS { Table = ObjName() };
                 case "DECLARE":
                     {
                         i++; var d = new DeclareS();
@@ -231,7 +219,6 @@ namespace SqlServerStandIn
                         {
                             if (Cur.T != T.Var) throw Err();
                             string n = t[i++].V; AcceptKw("AS");
-                            if (Kw("TABLE")) throw new SqlError(40000, "Table variables are not supported by this stand-in.");
                             var ty = TypeName(); Expr init = AcceptOp("=") ? Expr() : null;
                             d.Vars.Add((n, ty, init));
                         } while (AcceptOp(","));
@@ -261,20 +248,11 @@ namespace SqlServerStandIn
                         if (AcceptKw("ELSE")) s.Else = Statement(); else i = save;
                         return s;
                     }
-                case "WHILE": { i++; var w = new WhileS { Cond = Expr() }; w.Body = Statement(); return w; }
-                case "BREAK": i++; return new JumpS { Break = true };
-                case "CONTINUE": i++; return new JumpS();
                 case "BEGIN":
                     {
                         i++;
                         if (AcceptKw("TRAN") || AcceptKw("TRANSACTION")) { if (Cur.T == T.Id && !StmtKw.Contains(Cur.V) || Cur.T == T.Var) i++; return new TranS { Kind = "BEGIN" }; }
-                        if (AcceptKw("TRY"))
-                        {
-                            var ts = new TryS { Try = Block("TRY") };
-                            ExpectKw("BEGIN"); ExpectKw("CATCH"); ts.Catch = Block("CATCH");
-                            return ts;
-                        }
-                        return Block(null);
+                        return Block();
                     }
                 case "COMMIT": case "ROLLBACK":
                     {
@@ -291,21 +269,10 @@ namespace SqlServerStandIn
                 case "THROW":
                     {
                         i++; var th = new ThrowS();
-                        if (Cur.T == T.End || Op(";") || Cur.T == T.Id && StmtKw.Contains(Cur.V)) return th;
                         th.Num = Expr(); ExpectOp(","); th.Msg = Expr(); ExpectOp(","); th.State = Expr();
                         return th;
                     }
-                case "RAISERROR":
-                    {
-                        i++; ExpectOp("("); var rs = new RaiseS { Msg = Expr() }; ExpectOp(","); rs.Sev = Expr(); ExpectOp(","); rs.State = Expr();
-                        while (AcceptOp(",")) Expr();
-                        ExpectOp(")");
-                        if (AcceptKw("WITH")) { do Ident(); while (AcceptOp(",")); }
-                        return rs;
-                    }
-                case "PRINT": i++; return new PrintS { E = Expr() };
                 case "EXEC": case "EXECUTE": return Exec();
-                case "USE": i++; Ident(); return new NoopS();
                 case "CREATE": case "ALTER": return Create();
                 case "DROP":
                     {
@@ -316,18 +283,17 @@ namespace SqlServerStandIn
                         if (d.Kind == "INDEX" && AcceptKw("ON")) ObjName();
                         return d;
                     }
-                case "WITH": throw new SqlError(40000, "Common table expressions are not supported by this stand-in.");
             }
             throw Err();
         }
 
-        BlockS Block(string closer)
+        BlockS Block()
         {
             var b = new BlockS();
             while (true)
             {
                 while (AcceptOp(";")) { }
-                if (Kw("END")) { i++; if (closer != null) ExpectKw(closer); return b; }
+                if (AcceptKw("END")) return b;
                 if (Cur.T == T.End) throw Err();
                 b.Body.Add(Statement());
             }
@@ -372,14 +338,13 @@ namespace SqlServerStandIn
                 do s.Cols.Add(Ident()); while (AcceptOp(","));
                 ExpectOp(")");
             }
-            if (AcceptKw("DEFAULT")) { ExpectKw("VALUES"); s.Defaults = true; return s; }
             if (AcceptKw("VALUES"))
             {
                 s.Rows = new List<List<Expr>>();
                 do
                 {
                     ExpectOp("("); var row = new List<Expr>();
-                    do row.Add(Kw("DEFAULT") ? DefaultMark() : Expr()); while (AcceptOp(","));
+                    do row.Add(Expr()); while (AcceptOp(","));
                     ExpectOp(")"); s.Rows.Add(row);
                 } while (AcceptOp(","));
                 return s;
@@ -388,7 +353,6 @@ namespace SqlServerStandIn
             return s;
         }
 
-        Expr DefaultMark() { i++; return new Func { Name = "DEFAULT" }; }
 
         Stmt Update()
         {
@@ -401,11 +365,10 @@ namespace SqlServerStandIn
                 string op = Cur.V;
                 if (Cur.T != T.Op || !(op == "=" || op == "+=" || op == "-=")) throw Err();
                 i++;
-                Expr e = Kw("DEFAULT") ? DefaultMark() : Expr();
+                Expr e = Expr();
                 if (op != "=") e = new Bin { Op = op.Substring(0, 1), L = new ColRef { Parts = new[] { c } }, R = e };
                 s.Sets.Add((c, e));
             } while (AcceptOp(","));
-            if (AcceptKw("FROM")) s.From = Sources();
             if (AcceptKw("WHERE")) s.Where = Expr();
             return s;
         }
@@ -414,7 +377,6 @@ namespace SqlServerStandIn
         {
             i++; AcceptKw("FROM");
             var s = new DeleteS { Table = ObjName() };
-            if (AcceptKw("FROM")) s.From = Sources();
             if (AcceptKw("WHERE")) s.Where = Expr();
             return s;
         }
@@ -430,7 +392,7 @@ namespace SqlServerStandIn
             {
                 string name = null;
                 if (Cur.T == T.Var && Peek().IsOp("=")) { name = Cur.V; i += 2; }
-                Expr e = Kw("DEFAULT") ? DefaultMark() : Expr();
+                Expr e = Expr();
                 bool o = AcceptKw("OUTPUT") || AcceptKw("OUT");
                 s.Args.Add((name, e, o));
             } while (AcceptOp(","));
@@ -441,32 +403,22 @@ namespace SqlServerStandIn
         {
             bool alter = Kw("ALTER"); i++;
             if (AcceptKw("OR")) ExpectKw("ALTER");
-            bool unique = AcceptKw("UNIQUE"); AcceptKw("CLUSTERED"); AcceptKw("NONCLUSTERED");
-            if (AcceptKw("INDEX"))
+            if (!alter && AcceptKw("TABLE"))
             {
-                var ix = new CreateIndexS { Name = Ident(), Unique = unique }; ExpectKw("ON"); ix.Table = ObjName(); ExpectOp("(");
-                do { ix.Cols.Add(Ident()); if (!AcceptKw("ASC")) AcceptKw("DESC"); } while (AcceptOp(","));
-                ExpectOp(")"); SkipRest(); return ix;
-            }
-            if (AcceptKw("TABLE"))
-            {
-                string name = ObjName();
-                if (alter) return AlterTable(name);
-                var s = new CreateTableS { Name = name }; ExpectOp("(");
+                var s = new CreateTableS { Name = ObjName() }; ExpectOp("(");
                 do
                 {
-                    if (Kw("CONSTRAINT") || Kw("PRIMARY") || Kw("UNIQUE") || Kw("FOREIGN") || Kw("CHECK") || Kw("INDEX")) TableConstraint(s.Pk, s.Uniques);
+                    if (Kw("CONSTRAINT") || Kw("PRIMARY") || Kw("UNIQUE")) TableConstraint(s.Pk, s.Uniques);
                     else s.Cols.Add(Column());
                 } while (AcceptOp(","));
-                ExpectOp(")"); SkipRest();
+                ExpectOp(")");
                 return s;
             }
             if (AcceptKw("VIEW"))
             {
                 var v = new CreateViewS { Name = ObjName() };
                 if (AcceptOp("(")) { v.ColNames = new List<string>(); do v.ColNames.Add(Ident()); while (AcceptOp(",")); ExpectOp(")"); }
-                if (AcceptKw("WITH")) { do Ident(); while (AcceptOp(",")); }
-                ExpectKw("AS"); v.Q = QueryExpr(); SkipRest();
+                ExpectKw("AS"); v.Q = QueryExpr();
                 return v;
             }
             if (AcceptKw("PROC") || AcceptKw("PROCEDURE"))
@@ -475,34 +427,12 @@ namespace SqlServerStandIn
                 bool paren = AcceptOp("(");
                 p.Params = ParamDecls();
                 if (paren) ExpectOp(")");
-                if (AcceptKw("WITH")) { do Ident(); while (AcceptOp(",")); }
                 ExpectKw("AS");
                 p.Body = new BlockS { Body = ParseBatch() };
                 return p;
             }
-            if (AcceptKw("DATABASE")) { var cd = new CreateDbS { Name = Ident() }; SkipRest(); return cd; }
-            if (AcceptKw("SCHEMA")) { Ident(); SkipRest(); return new NoopS(); }
+            if (!alter && AcceptKw("DATABASE")) return new CreateDbS { Name = Ident() };
             throw Err();
-        }
-
-        void SkipRest() { while (Cur.T != T.End && !Op(";") && !(Cur.T == T.Id && StmtKw.Contains(Cur.V) && !Kw("WITH"))) i++; }
-
-        Stmt AlterTable(string name)
-        {
-            var s = new AlterTableS { Name = name };
-            if (AcceptKw("ADD"))
-            {
-                if (AcceptKw("CONSTRAINT")) Ident();
-                if (AcceptKw("DEFAULT"))
-                {
-                    int st = i; s.DefaultE = Expr(); s.DefaultText = Span(st); ExpectKw("FOR"); s.DefaultFor = Ident(); return s;
-                }
-                if (Kw("PRIMARY") || Kw("UNIQUE") || Kw("FOREIGN") || Kw("CHECK")) { TableConstraint(new List<string>(), new List<List<string>>()); return new NoopS(); }
-                do s.Add.Add(Column()); while (AcceptOp(","));
-                return s;
-            }
-            if (AcceptKw("WITH") || Kw("CHECK") || Kw("NOCHECK")) { SkipRest(); return new NoopS(); }
-            throw new SqlError(40000, "This ALTER TABLE form is not supported by this stand-in.");
         }
 
         List<string> NameList()
@@ -517,22 +447,7 @@ namespace SqlServerStandIn
             if (AcceptKw("CONSTRAINT")) Ident();
             if (AcceptKw("PRIMARY")) { ExpectKw("KEY"); AcceptKw("CLUSTERED"); AcceptKw("NONCLUSTERED"); pk.AddRange(NameList()); }
             else if (AcceptKw("UNIQUE")) { AcceptKw("CLUSTERED"); AcceptKw("NONCLUSTERED"); uniques.Add(NameList()); }
-            else if (AcceptKw("FOREIGN")) { ExpectKw("KEY"); NameList(); ExpectKw("REFERENCES"); ObjName(); if (Op("(")) NameList(); RefActions(); }
-            else if (AcceptKw("CHECK")) { ExpectOp("("); Expr(); ExpectOp(")"); }
-            else if (AcceptKw("INDEX")) { Ident(); AcceptKw("CLUSTERED"); AcceptKw("NONCLUSTERED"); NameList(); }
             else throw Err();
-            WithOn();
-        }
-
-        void RefActions()
-        {
-            while (AcceptKw("ON")) { Ident(); if (AcceptKw("NO")) ExpectKw("ACTION"); else if (AcceptKw("SET")) Ident(); else Ident(); }
-        }
-
-        void WithOn()
-        {
-            if (Kw("WITH") && Peek().IsOp("(")) { i++; Skip(); }
-            if (Kw("ON") && (Peek().T == T.Id || Peek().T == T.QId)) i += 2;
         }
 
         void Skip() { ExpectOp("("); int d = 1; while (d > 0) { if (Cur.T == T.End) throw Err(); if (Op("(")) d++; if (Op(")")) d--; i++; } }
@@ -542,18 +457,13 @@ namespace SqlServerStandIn
             var c = new ColDef { Name = Ident(), T = TypeName() };
             while (true)
             {
-                if (AcceptKw("IDENTITY")) { c.Identity = true; c.NotNull = true; if (AcceptOp("(")) { c.Seed = long.Parse(t[i++].V); ExpectOp(","); i++; ExpectOp(")"); } }
+                if (AcceptKw("IDENTITY")) { c.Identity = c.NotNull = true; if (Op("(")) Skip(); }
                 else if (AcceptKw("NOT")) { ExpectKw("NULL"); c.NotNull = true; }
                 else if (AcceptKw("NULL")) { }
                 else if (AcceptKw("CONSTRAINT")) Ident();
-                else if (AcceptKw("PRIMARY")) { ExpectKw("KEY"); AcceptKw("CLUSTERED"); AcceptKw("NONCLUSTERED"); c.Pk = true; c.NotNull = true; WithOn(); }
-                else if (AcceptKw("UNIQUE")) { AcceptKw("CLUSTERED"); AcceptKw("NONCLUSTERED"); c.Unique = true; }
+                else if (AcceptKw("PRIMARY")) { ExpectKw("KEY"); AcceptKw("CLUSTERED"); AcceptKw("NONCLUSTERED"); c.Pk = c.NotNull = true; }
+                else if (AcceptKw("UNIQUE")) c.Unique = true;
                 else if (AcceptKw("DEFAULT")) { int st = i; c.Default = Expr(); c.DefaultText = Span(st); }
-                else if (AcceptKw("REFERENCES")) { ObjName(); if (Op("(")) NameList(); RefActions(); }
-                else if (AcceptKw("FOREIGN")) { ExpectKw("KEY"); ExpectKw("REFERENCES"); ObjName(); if (Op("(")) NameList(); RefActions(); }
-                else if (AcceptKw("CHECK")) { ExpectOp("("); Expr(); ExpectOp(")"); }
-                else if (AcceptKw("COLLATE")) Ident();
-                else if (AcceptKw("ROWGUIDCOL") || AcceptKw("SPARSE")) { }
                 else return c;
             }
         }
@@ -576,7 +486,6 @@ namespace SqlServerStandIn
                 ExpectKw("BY");
                 do { var e = Expr(); bool desc = AcceptKw("DESC"); if (!desc) AcceptKw("ASC"); q.OrderBy.Add((e, desc)); } while (AcceptOp(","));
             }
-            if (AcceptKw("OPTION")) Skip();
             return q;
         }
 
@@ -609,7 +518,6 @@ namespace SqlServerStandIn
             if (Op("*")) { i++; return new SelItem { E = new Star() }; }
             if ((Cur.T == T.Id || Cur.T == T.QId) && Peek().IsOp(".") && Peek(2).IsOp("*")) { var q = Cur.V; i += 3; return new SelItem { E = new Star { Qual = q } }; }
             if (Cur.T == T.Var && Peek().IsOp("=")) { var v = Cur.V; i += 2; return new SelItem { Var = v, E = Expr() }; }
-            if ((Cur.T == T.QId || Cur.T == T.Id && !Reserved.Contains(Cur.V)) && Peek().IsOp("=") ) { var a = Cur.V; i += 2; return new SelItem { Alias = a, E = Expr() }; }
             var it = new SelItem { E = Expr() };
             if (AcceptKw("AS")) it.Alias = Cur.T == T.Str ? t[i++].V : Ident();
             else if (Cur.T == T.QId || Cur.T == T.Str || Cur.T == T.Id && !Reserved.Contains(Cur.V)) it.Alias = t[i++].V;
@@ -642,8 +550,7 @@ namespace SqlServerStandIn
             if (AcceptOp("(")) { s.Sub = QueryExpr(); ExpectOp(")"); }
             else s.Table = ObjName();
             if (AcceptKw("AS")) s.Alias = Ident();
-            else if (Cur.T == T.QId || Cur.T == T.Id && !Reserved.Contains(Cur.V) && !Kw("WITH")) s.Alias = Ident();
-            if (Kw("WITH") && Peek().IsOp("(")) { i++; Skip(); }
+            else if (Cur.T == T.QId || Cur.T == T.Id && !Reserved.Contains(Cur.V)) s.Alias = Ident();
             return s;
         }
 
@@ -715,7 +622,7 @@ namespace SqlServerStandIn
         }
 
         static readonly HashSet<string> DateParts = new HashSet<string>(StringComparer.OrdinalIgnoreCase) {
-            "year","yy","yyyy","quarter","qq","q","month","mm","m","dayofyear","dy","y","day","dd","d","week","wk","ww","weekday","dw","hour","hh","minute","mi","n","second","ss","s","millisecond","ms" };
+            "year","yy","yyyy","month","mm","m","day","dd","d","hour","hh","minute","mi","n","second","ss","s" };
 
         Expr Primary()
         {
@@ -724,7 +631,6 @@ namespace SqlServerStandIn
             {
                 case T.Num:
                     i++;
-                    if (c.V.StartsWith("0x", StringComparison.OrdinalIgnoreCase)) return new Lit { V = Convert.FromHexString(c.V.Length % 2 == 0 ? c.V.Substring(2) : "0" + c.V.Substring(2)), Text = "X'" + c.V.Substring(2) + "'" };
                     if (c.V.Contains('e') || c.V.Contains('E')) return new Lit { V = double.Parse(c.V, TType.Inv), Text = c.V };
                     if (c.V.Contains('.')) return new Lit { V = decimal.Parse(c.V, TType.Inv), Text = c.V };
                     if (long.TryParse(c.V, out long lv)) return new Lit { V = lv, Text = c.V };
@@ -763,7 +669,6 @@ namespace SqlServerStandIn
                 if ((u == "CONVERT" || u == "TRY_CONVERT") && Peek().IsOp("("))
                 {
                     i += 2; var ty = TypeName(); ExpectOp(","); var cv = new Cast { E = Expr(), To = ty, Try = u == "TRY_CONVERT" };
-                    if (AcceptOp(",")) cv.Style = Expr();
                     ExpectOp(")"); return cv;
                 }
                 if (u == "CURRENT_TIMESTAMP") { i++; return new Func { Name = "GETDATE" }; }
@@ -775,20 +680,12 @@ namespace SqlServerStandIn
                 else if (!Op(")"))
                 {
                     if (AcceptKw("DISTINCT")) f.Distinct = true;
-                    if ((f.Name == "DATEDIFF" || f.Name == "DATEADD" || f.Name == "DATEPART" || f.Name == "DATENAME") && Cur.T == T.Id && DateParts.Contains(Cur.V))
+                    if ((f.Name == "DATEDIFF" || f.Name == "DATEADD") && Cur.T == T.Id && DateParts.Contains(Cur.V))
                         f.Args.Add(new Lit { V = t[i++].V.ToLowerInvariant() });
                     else f.Args.Add(Expr());
                     while (AcceptOp(",")) f.Args.Add(Expr());
                 }
                 ExpectOp(")");
-                if (AcceptKw("OVER"))
-                {
-                    ExpectOp("("); f.OverExprs = new List<Expr>(); var sb = new StringBuilder();
-                    if (AcceptKw("PARTITION")) { ExpectKw("BY"); sb.Append("P"); do f.OverExprs.Add(Expr()); while (AcceptOp(",")); }
-                    f.OverExprs.Add(null);
-                    if (AcceptKw("ORDER")) { ExpectKw("BY"); do { f.OverExprs.Add(Expr()); f.OverExprs.Add(new Lit { V = AcceptKw("DESC") ? "DESC" : (AcceptKw("ASC") ? "ASC" : "ASC") }); } while (AcceptOp(",")); }
-                    ExpectOp(")"); f.Over = sb.ToString();
-                }
                 return f;
             }
             var parts = new List<string> { Ident() };

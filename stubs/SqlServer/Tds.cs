@@ -109,13 +109,10 @@ namespace SqlServerStandIn
         static TType Wire(TType t)
         {
             if (t.IsString) return t.K == K.NVarChar ? t : new TType(K.NVarChar, t.Len);
-            if (t.K == K.Time || !t.Known) return new TType(K.NVarChar, t.K == K.Time ? 16 : -1);
-            if (t.K == K.Money) return new TType(K.Decimal, 0, 19, 4);
-            if (t.K == K.Decimal && t.S > 28) return new TType(K.Decimal, 0, t.P, 28);
-            return t;
+            return t.Known ? t : TType.NVarMax;
         }
 
-        static bool Plp(TType t) => t.Len <= 0 || t.Len > (t.IsString ? 4000 : 8000);
+        static bool Plp(TType t) => t.Len <= 0 || t.Len > 4000;
 
         static object ToClr(object v, TType t)
         {
@@ -123,8 +120,6 @@ namespace SqlServerStandIn
             switch (t.K)
             {
                 case K.Bit: return (long)TType.Conv(v, t) != 0;
-                case K.TinyInt: return (byte)(long)TType.Conv(v, t);
-                case K.SmallInt: return (short)(long)TType.Conv(v, t);
                 case K.Int: return (int)(long)TType.Conv(v, t);
                 case K.BigInt: return (long)TType.Conv(v, t);
                 case K.Decimal:
@@ -132,12 +127,11 @@ namespace SqlServerStandIn
                         decimal d = v is long l ? l : v is double x ? (decimal)x : decimal.Parse(((string)v).Trim(), System.Globalization.NumberStyles.Float, TType.Inv);
                         return Math.Round(d, t.S, MidpointRounding.AwayFromZero);
                     }
-                case K.Real: case K.Float: return (double)TType.Conv(v, t);
-                case K.Date: case K.DateTime: case K.DateTime2:
+                case K.Float: return (double)TType.Conv(v, t);
+                case K.Date: case K.DateTime:
                     if (!TType.TryDate(v is string ? v : TType.Conv(v, TType.DateTime), out var dt)) throw new FormatException();
                     return dt;
-                case K.Guid: return v is byte[] g && g.Length == 16 ? new Guid(g) : Guid.Parse(((string)v).Trim());
-                case K.Binary: case K.VarBinary: return v is byte[] ? v : Encoding.Unicode.GetBytes(Convert.ToString(v, TType.Inv));
+                case K.Guid: return Guid.Parse(((string)v).Trim());
                 default: return v is string s ? s : (string)TType.Conv(v, TType.NVarMax);
             }
         }
@@ -147,16 +141,13 @@ namespace SqlServerStandIn
             switch (t.K)
             {
                 case K.Bit: B(0x68); B(1); break;
-                case K.TinyInt: B(0x26); B(1); break;
-                case K.SmallInt: B(0x26); B(2); break;
                 case K.Int: B(0x26); B(4); break;
                 case K.BigInt: B(0x26); B(8); break;
                 case K.Decimal: B(0x6A); B(17); B(Math.Max(t.P, 1)); B(t.S); break;
-                case K.Real: case K.Float: B(0x6D); B(8); break;
+                case K.Float: B(0x6D); B(8); break;
                 case K.Date: B(0x28); break;
-                case K.DateTime: case K.DateTime2: B(0x6F); B(8); break;
+                case K.DateTime: B(0x6F); B(8); break;
                 case K.Guid: B(0x24); B(16); break;
-                case K.Binary: case K.VarBinary: B(0xA5); U16(Plp(t) ? 0xFFFF : t.Len); break;
                 default: B(0xE7); U16(Plp(t) ? 0xFFFF : 2 * t.Len); Bytes(Collation); break;
             }
         }
@@ -166,9 +157,9 @@ namespace SqlServerStandIn
             switch (t.K)
             {
                 case K.Bit: if (v == null) B(0); else { B(1); B((bool)v ? 1 : 0); } break;
-                case K.TinyInt: case K.SmallInt: case K.Int: case K.BigInt:
+                case K.Int: case K.BigInt:
                     {
-                        int size = t.K == K.TinyInt ? 1 : t.K == K.SmallInt ? 2 : t.K == K.Int ? 4 : 8;
+                        int size = t.K == K.Int ? 4 : 8;
                         if (v == null) { B(0); break; }
                         long l = Convert.ToInt64(v); B(size); for (int k = 0; k < size; k++) B((int)(l >> (8 * k)));
                         break;
@@ -183,12 +174,12 @@ namespace SqlServerStandIn
                         var mb = m.ToByteArray(); for (int k = 0; k < 16; k++) B(k < mb.Length ? mb[k] : 0);
                         break;
                     }
-                case K.Real: case K.Float: if (v == null) B(0); else { B(8); I64(BitConverter.DoubleToInt64Bits((double)v)); } break;
+                case K.Float: if (v == null) B(0); else { B(8); I64(BitConverter.DoubleToInt64Bits((double)v)); } break;
                 case K.Date:
                     if (v == null) { B(0); break; }
                     { int days = (int)(((DateTime)v).Date - DateTime.MinValue).TotalDays; B(3); B(days); B(days >> 8); B(days >> 16); }
                     break;
-                case K.DateTime: case K.DateTime2:
+                case K.DateTime:
                     {
                         if (v == null) { B(0); break; }
                         var d = (DateTime)v; var basis = new DateTime(1900, 1, 1);
@@ -200,7 +191,7 @@ namespace SqlServerStandIn
                 case K.Guid: if (v == null) B(0); else { B(16); Bytes(((Guid)v).ToByteArray()); } break;
                 default:
                     {
-                        byte[] data = v == null ? null : v is byte[] b ? b : Encoding.Unicode.GetBytes((string)v);
+                        byte[] data = v == null ? null : Encoding.Unicode.GetBytes((string)v);
                         if (Plp(t))
                         {
                             if (data == null) { I64(-1); break; }
@@ -401,12 +392,6 @@ namespace SqlServerStandIn
         }
 
         static DateTime Date3(BinaryReader r) { var b = r.ReadBytes(3); return DateTime.MinValue.AddDays(b[0] | b[1] << 8 | b[2] << 16); }
-        static TimeSpan Time(BinaryReader r, int len, int scale)
-        {
-            var b = r.ReadBytes(len); long v = 0; for (int k = len - 1; k >= 0; k--) v = v << 8 | b[k];
-            for (int k = scale; k < 7; k++) v *= 10;
-            return new TimeSpan(v);
-        }
 
         // One RPC parameter's TYPE_INFO and value, as a SQLite-ready value and its T-SQL type.
         (TType, object) ReadValue(BinaryReader r)
@@ -414,11 +399,10 @@ namespace SqlServerStandIn
             int ty = r.ReadByte();
             switch (ty)
             {
-                case 0x26: case 0x68: case 0x6D: case 0x6E: case 0x24: case 0x6F:
+                case 0x26: case 0x68: case 0x6D: case 0x24: case 0x6F:
                     {
                         int max = r.ReadByte(), n = r.ReadByte();
-                        TType t = ty == 0x26 ? (max == 1 ? new TType(K.TinyInt) : max == 2 ? new TType(K.SmallInt) : max == 4 ? TType.Int : TType.BigInt)
-                            : ty == 0x68 ? TType.Bit : ty == 0x6D ? TType.Float : ty == 0x6E ? new TType(K.Decimal, 0, 19, 4) : ty == 0x24 ? TType.Guid : TType.DateTime;
+                        TType t = ty == 0x26 ? (max == 8 ? TType.BigInt : TType.Int) : ty == 0x68 ? TType.Bit : ty == 0x6D ? TType.Float : ty == 0x24 ? TType.Guid : TType.DateTime;
                         if (n == 0) return (t, null);
                         var b = r.ReadBytes(n);
                         switch (ty)
@@ -426,7 +410,6 @@ namespace SqlServerStandIn
                             case 0x26: { long v = 0; for (int k = n - 1; k >= 0; k--) v = v << 8 | b[k]; if (n < 8 && (b[n - 1] & 0x80) != 0 && n > 1) v -= 1L << (8 * n); return (t, v); }
                             case 0x68: return (t, b[0] != 0 ? 1L : 0L);
                             case 0x6D: return (t, n == 4 ? (double)BitConverter.ToSingle(b, 0) : BitConverter.ToDouble(b, 0));
-                            case 0x6E: return (t, n == 4 ? BitConverter.ToInt32(b, 0) / 10000.0 : ((long)BitConverter.ToInt32(b, 0) << 32 | BitConverter.ToUInt32(b, 4)) / 10000.0);
                             case 0x24: return (t, new Guid(b).ToString("D").ToUpperInvariant());
                             default:
                                 var basis = new DateTime(1900, 1, 1);
@@ -446,43 +429,31 @@ namespace SqlServerStandIn
                         return (t, sign == 0 ? -v : v);
                     }
                 case 0x28: { int n = r.ReadByte(); return (TType.Date, n == 0 ? null : Date3(r).ToString("yyyy-MM-dd", TType.Inv)); }
-                case 0x29: case 0x2A: case 0x2B:
+                case 0x2A:
                     {
                         int sc = r.ReadByte(), n = r.ReadByte();
-                        var t = ty == 0x29 ? new TType(K.Time) : new TType(K.DateTime2);
-                        if (n == 0) return (t, null);
-                        int tl = sc <= 2 ? 3 : sc <= 4 ? 4 : 5;
-                        var time = Time(r, tl, sc);
-                        if (ty == 0x29) return (t, new DateTime(time.Ticks).ToString("HH:mm:ss.fff", TType.Inv));
-                        var date = Date3(r); if (ty == 0x2B) r.ReadInt16();
-                        return (t, TType.DateText(date + time));
+                        if (n == 0) return (TType.DateTime, null);
+                        var b = r.ReadBytes(n - 3); long v = 0; for (int k = b.Length - 1; k >= 0; k--) v = v << 8 | b[k];
+                        for (int k = sc; k < 7; k++) v *= 10;
+                        return (TType.DateTime, TType.DateText(Date3(r).AddTicks(v)));
                     }
-                case 0xA7: case 0xAF: case 0xE7: case 0xEF: case 0xA5: case 0xAD:
+                case 0xA7: case 0xAF: case 0xE7: case 0xEF:
                     {
-                        int max = r.ReadUInt16(); bool chars = ty != 0xA5 && ty != 0xAD, uni = ty == 0xE7 || ty == 0xEF;
-                        if (chars) r.ReadBytes(5);
-                        var t = new TType(ty == 0xA7 ? K.VarChar : ty == 0xAF ? K.Char : ty == 0xE7 ? K.NVarChar : ty == 0xEF ? K.NChar : ty == 0xA5 ? K.VarBinary : K.Binary,
-                            max == 0xFFFF ? -1 : uni ? max / 2 : max);
+                        int max = r.ReadUInt16(); bool uni = ty == 0xE7 || ty == 0xEF; r.ReadBytes(5);
+                        var t = new TType(ty == 0xA7 ? K.VarChar : ty == 0xAF ? K.Char : ty == 0xE7 ? K.NVarChar : K.NChar, max == 0xFFFF ? -1 : uni ? max / 2 : max);
                         byte[] b;
                         if (max == 0xFFFF) b = Plp(r);
                         else { int n = r.ReadUInt16(); b = n == 0xFFFF ? null : r.ReadBytes(n); }
-                        if (b == null) return (t, null);
-                        return (t, !chars ? (object)b : uni ? Encoding.Unicode.GetString(b) : Ansi.GetString(b));
+                        return (t, b == null ? null : uni ? Encoding.Unicode.GetString(b) : Ansi.GetString(b));
                     }
-                case 0x23: case 0x63: case 0x22:
+                case 0x23: case 0x63:   // text/ntext: how SqlClient sends sp_executesql statements over 4000 characters
                     {
-                        r.ReadInt32(); if (ty != 0x22) r.ReadBytes(5);
-                        var t = ty == 0x22 ? new TType(K.VarBinary, -1) : new TType(ty == 0x63 ? K.NVarChar : K.VarChar, -1);
+                        r.ReadInt32(); r.ReadBytes(5);
+                        var t = new TType(ty == 0x63 ? K.NVarChar : K.VarChar, -1);
                         int n = r.ReadInt32(); if (n == -1) return (t, null);
                         var b = r.ReadBytes(n);
-                        return (t, ty == 0x22 ? (object)b : ty == 0x63 ? Encoding.Unicode.GetString(b) : Ansi.GetString(b));
+                        return (t, ty == 0x63 ? Encoding.Unicode.GetString(b) : Ansi.GetString(b));
                     }
-                case 0x30: return (new TType(K.TinyInt), (long)r.ReadByte());
-                case 0x34: return (new TType(K.SmallInt), (long)r.ReadInt16());
-                case 0x38: return (TType.Int, (long)r.ReadInt32());
-                case 0x7F: return (TType.BigInt, r.ReadInt64());
-                case 0x32: return (TType.Bit, (long)r.ReadByte());
-                case 0x3E: return (TType.Float, r.ReadDouble());
             }
             throw new SqlError(40000, "Parameter type 0x" + ty.ToString("X2") + " is not supported by this stand-in.");
         }
