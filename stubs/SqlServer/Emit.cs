@@ -284,9 +284,12 @@ namespace SqlServerStandIn
                     if (l.T.IsDate && r.T.IsNumeric) return ("tsql_dateadd('day', " + r.S + ", " + l.S + ")", l.T);
                     goto default;
                 default:
-                    return ("(" + l.S + " " + b.Op + " " + r.S + ")", TType.Common(l.T, r.T, b.Op));
+                    return Round("(" + l.S + " " + b.Op + " " + r.S + ")", TType.Common(l.T, r.T, b.Op));
             }
         }
+
+        // SQLite keeps decimals as REAL: decimal results are rounded to their scale, as SQL Server's exact arithmetic gives them.
+        static (string, TType) Round(string sql, TType t) => (t.K == K.Decimal ? "round(" + sql + ", " + t.S + ")" : sql, t);
 
         static TType StrOf(TType t) => t.IsString ? t : new TType(K.VarChar, t.Len == 0 ? 30 : t.Len);
 
@@ -321,7 +324,7 @@ namespace SqlServerStandIn
                     {
                         TType t = T0.K == K.Decimal ? new TType(K.Decimal, 0, 38, f.Name == "AVG" ? Math.Max(T0.S, 6) : T0.S)
                             : T0.K == K.Bit ? TType.Int : T0;
-                        return (f.Name.ToLowerInvariant() + "(" + (f.Distinct ? "DISTINCT " : "") + all + ")", t);
+                        return Round(f.Name.ToLowerInvariant() + "(" + (f.Distinct ? "DISTINCT " : "") + all + ")", t);
                     }
                 case "MIN": case "MAX": return (f.Name.ToLowerInvariant() + "(" + all + ")", T0);
             }

@@ -157,7 +157,8 @@ namespace SqlServerStandIn
                         else if (v is double d2) r = d2;
                         else if (double.TryParse(str, NumberStyles.Float, Inv, out double p2)) r = p2;
                         else { if (tryMode) return null; throw new SqlError(8114, "Error converting data type nvarchar to " + to.K.ToString().ToLowerInvariant() + "."); }
-                        return to.K == K.Decimal ? Math.Round(r, Math.Min(to.S, 15), MidpointRounding.AwayFromZero) : r;
+                        if (to.K != K.Decimal) return r;
+                        return Math.Abs(r) < 1e27 ? (double)Math.Round((decimal)r, Math.Min(to.S, 28), MidpointRounding.AwayFromZero) : r;
                     }
                 case K.Date: case K.DateTime:
                     if (v is long && to.K == K.Date || !TryDate(v, out DateTime d3)) return Fail(v, to, tryMode);
