@@ -53,7 +53,7 @@ namespace SqlServerStandIn
         }
     }
 
-    sealed partial class Session : IDisposable
+    sealed class Session : IDisposable
     {
         public Db Db; public SqliteConnection Cn; public TdsWriter W = new TdsWriter();
         public bool NoCount; public int TranCount; public object Identity; public string DbName;
@@ -340,7 +340,6 @@ namespace SqlServerStandIn
                         Unregister(o.Name);
                     }
                     break;
-                case NoopS _: break;
                 default: throw new SqlError(40000, "Statement not supported by this stand-in.");
             }
         }

@@ -141,7 +141,6 @@ namespace SqlServerStandIn
     sealed class ReturnS : Stmt { public Expr E; }
     sealed class ThrowS : Stmt { public Expr Num, Msg, State; }
     sealed class TranS : Stmt { public string Kind; }
-    sealed class NoopS : Stmt { }
     sealed class ExecS : Stmt { public string Proc, RetVar; public List<(string Name, Expr E, bool Out)> Args = new List<(string, Expr, bool)>(); }
     sealed class ColDef { public string Name; public TType T; public bool Identity, NotNull, Pk, Unique; public Expr Default; public string DefaultText; }
     sealed class CreateTableS : Stmt { public string Name; public List<ColDef> Cols = new List<ColDef>(); public List<string> Pk = new List<string>(); public List<List<string>> Uniques = new List<List<string>>(); }

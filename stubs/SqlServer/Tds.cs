@@ -58,12 +58,12 @@ namespace SqlServerStandIn
             B(0xAD); U16(1 + 4 + 1 + 2 * prog.Length + 4); B(1); Bytes(new byte[] { 0x74, 0, 0, 4 }); BVar(prog); Bytes(new byte[] { 16, 0, 0x07, 0xD0 });
         }
 
-        public void Error(SqlError e, bool info = false)
+        public void Error(SqlError e)
         {
             string msg = e.Message ?? "", srv = "localhost", proc = e.Proc ?? "";
             if (msg.Length > 4000) msg = msg.Substring(0, 4000);
             if (proc.Length > 128) proc = proc.Substring(0, 128);
-            B(info ? 0xAB : 0xAA); U16(4 + 1 + 1 + 2 + 2 * msg.Length + 1 + 2 * srv.Length + 1 + 2 * proc.Length + 4);
+            B(0xAA); U16(4 + 1 + 1 + 2 + 2 * msg.Length + 1 + 2 * srv.Length + 1 + 2 * proc.Length + 4);
             I32(e.Number); B(e.State); B(e.Class); USVar(msg); BVar(srv); BVar(proc); I32(Math.Max(e.Line, 1));
         }
 
@@ -101,11 +101,11 @@ namespace SqlServerStandIn
                 types[c] = t;
             }
             B(0x81); U16(cols.Length);
-            for (int c = 0; c < cols.Length; c++) { I32(0); U16(cols[c].Identity ? 0x11 : 0x01); TypeInfo(types[c]); BVar(cols[c].Name); }
+            for (int c = 0; c < cols.Length; c++) { I32(0); U16(1); TypeInfo(types[c]); BVar(cols[c].Name); }
             foreach (var row in vals) { B(0xD1); for (int c = 0; c < cols.Length; c++) Value(types[c], row[c]); }
         }
 
-        // The type a value travels as: text as nvarchar, time as text, variant types as nvarchar.
+        // The type a value travels as: all text as nvarchar, values of unknown type as nvarchar(max).
         static TType Wire(TType t)
         {
             if (t.IsString) return t.K == K.NVarChar ? t : new TType(K.NVarChar, t.Len);
@@ -306,7 +306,7 @@ namespace SqlServerStandIn
 
         void Handle(Session ses, byte type, byte[] data)
         {
-            var w = ses.W; int startTran = ses.TranCount; bool err = false;
+            var w = ses.W; int startTran = ses.TranCount; bool err = false; Session.FuncError = null;
             var r = new BinaryReader(new MemoryStream(data), Encoding.Unicode);
             if (type == 6) { w.Done(TdsWriter.DONE, TdsWriter.ATTN, 0, 0); return; }
             try
