@@ -477,7 +477,7 @@ namespace DBL
                     break;
 
                 case 27: //Open Sales Book ==> Cash Box
-                    if (ACCS.Db_ID > 0)
+                    if (ACCS.Cr_ID > 0)
                     {
                         Cash_Account.Account_ID = ACCS.Cr_ID;
                         Cash_Account.Account_Number = ACCS.Cr_Acc_No;

@@ -8,11 +8,8 @@ using Entity;
 
 using ZATCA.Zalverix.Entity.Shared;
 using DAL;
-using ZATCA.Zalverix.Entity.Enums;
-using ZATCA.Zalverix.Entity.ComunicationObjects;
 using ZATCA.Zalverix.Entity;
 using ZATCA.Zalverix.Entity.API;
-using ZATCA.Zalverix.ReportsPrint;
 
 namespace DBL.ZATCA
 {

@@ -9,7 +9,6 @@ using Entity;
 using Entity.Accounting;
 using ZATCA.Zalverix.Entity.Shared;
 using ZATCA.Zalverix.Entity.API;
-using DAL;
 using System.Xml.Linq;
 using System.Threading.Tasks;
 
