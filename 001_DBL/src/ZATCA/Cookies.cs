@@ -68,9 +68,10 @@ namespace DBL.ZATCA
                             global::ZATCA.Zalverix.cCookies.CCSID.secret = ZCertificate.SECRET;
                             global::ZATCA.Zalverix.cCookies.CCSID.binarySecurityToken = ZCertificate.CERTIFICATE;
                         }
-                        // The certificate is stored as Base64. Text that is not Base64 throws
-                        // FormatException here.
-                        c = new X509Certificate2(); byte[] bc = Convert.FromBase64String(_cert.CERTIFICATE); c.Import(bc);
+                        // The certificate is stored as Base64 (of the DER, or of the DER's Base64
+                        // text as ZATCA issues it). Text that is not Base64 throws FormatException
+                        // here. Mono cannot Import into a certificate, so it is built from the DER.
+                        byte[] bc = Convert.FromBase64String(_cert.CERTIFICATE); c = new X509Certificate2(bc[0] == 0x30 ? bc : Convert.FromBase64String(System.Text.Encoding.ASCII.GetString(bc)));
                     }
 
                 }
