@@ -28,7 +28,8 @@ using Invoice = ZATCA.Zalverix.Entity.Invoice;
 namespace Tests.Zatca
 {
     /// <summary>The library's invoice jobs: signed UBL files with QR, the CSR, and the XML readers.</summary>
-    [Collection("ZATCA statics")]
+    // The library statics (cCookies) are shared with the DBL e-invoice tests of the database collection.
+    [Collection(TestDb.Collection)]
     public class ZatcaInvoiceTests : IDisposable
     {
         private const string PIH = "NWZlY2ViNjZmZmM4NmYzOGQ5NTI3ODZjNmQ2OTZjNzljMmRiYzIzOWRkNGU5MWI0NjcyOWQ3M2EyN2ZiNTdlOQ==";
