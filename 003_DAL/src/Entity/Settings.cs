@@ -47,5 +47,6 @@ namespace Entity
         public string MCNO { get; set; } = "";
         public string PC_NO { get; set; } = "";
         public string MC_Name { get; set; } = "";
+        public int Company_NO { get; set; }
     }
 }
