@@ -50,6 +50,14 @@ namespace DBL
         #endregion
 
         /// <summary>
+        /// Reads the settings table of the database; the programs' starts call it once.
+        /// </summary>
+        public static void Load()
+        {
+            Load(new DAL.Settings().getSettings());
+        }
+
+        /// <summary>
         /// Takes each row's Setting_Value into the setting named by Setting_Name. Booleans are
         /// 'true'/'false' (or 1/0), numbers in invariant form, DISCTYPE its first character.
         /// </summary>
