@@ -90,7 +90,7 @@ namespace Tests.Dbl
         }
 
         /// <summary>Texts of the toasts that come up (on this thread or an open window's), which are then closed.</summary>
-        static List<string> Toasts(int tries = 50)
+        internal static List<string> Toasts(int tries = 50)
         {
             var texts = new List<string>();
             for (int i = 0; i < tries && texts.Count == 0; i++)
