@@ -12,6 +12,14 @@ namespace Tests.Dbl
     /// </summary>
     static class Setup
     {
+        /// <summary>The ICV and PIH a signed invoice (base64 XML) carries.</summary>
+        public static (string icv, string pih) Chain(string invoice)
+        {
+            var doc = Tests.Zatca.ZatcaInvoiceTests.Load(Convert.FromBase64String(invoice), out var ns);
+            return (doc.SelectSingleNode("//cac:AdditionalDocumentReference[cbc:ID='ICV']/cbc:UUID", ns).InnerText,
+                    doc.SelectSingleNode("//cac:AdditionalDocumentReference[cbc:ID='PIH']//cbc:EmbeddedDocumentBinaryObject", ns).InnerText);
+        }
+
         /// <summary>Runs an INSERT on the test database and gives the new identity.</summary>
         public static int Id(TestDb db, string insert) => Convert.ToInt32(TestDb.Scalar(db.Db, insert + "; SELECT CAST(SCOPE_IDENTITY() AS int)"));
 
@@ -37,6 +45,24 @@ namespace Tests.Dbl
             foreach (var f in new[] { "CSR.csr", "ONBOARDING/cert.pem", "ONBOARDING/key.pem" })
                 File.Copy(Path.Combine(bin, f), Path.Combine(app, f));
             return app;
+        }
+
+        /// <summary>
+        /// A start on the test database: settings, VAT, company, the program folder, a certificate of
+        /// the stand-in for machine 1, and Cookies.Load_Zatca_Setting.
+        /// </summary>
+        public static ZatcaCert Start(TestDb db, string app)
+        {
+            db.Use();
+            DBL.AppSetting.Load();
+            DBL.VAT.Load();
+            DBL.MCSetting.Company_NO = 1;
+            DBL.ZATCA.Cookies.CompInfo = new DAL.Settings().getCompany(1);
+            DBL.ZATCA.Cookies.AppPath = app;
+            DBL.ZATCA.Cookies.Load_Zatca_Setting("1");      // no certificate yet: pushes AppPath for the CSR
+            ZatcaCert cert = new DAL.ZATCA.ZatcaCert().LoadCerificate("1", 0) ?? Onboard("1");   // once per database
+            DBL.ZATCA.Cookies.Load_Zatca_Setting("1");
+            return cert;
         }
 
         /// <summary>Compliance CSID of the stand-in for a new CSR of the machine, stored in ZatcaCert.</summary>
