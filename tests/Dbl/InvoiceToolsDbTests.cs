@@ -4,6 +4,8 @@ using DBL;
 using Entity;
 using Entity.Accounting;
 using Xunit;
+using static DBL.InvoiceTools;
+using static Tests.Dbl.InvoiceToolsWindowsTests;
 using static Tests.Dbl.Setup;
 using TAX = DBL.TAX;
 using VAT = DBL.VAT;
@@ -24,6 +26,8 @@ namespace Tests.Dbl
             VAT.Load();
             MCSetting.Company_NO = 1;
         }
+
+        const int Y = 2025;
 
         int Item(string code, decimal min, bool vat = true, int perPack = 1, bool service = false) =>
             Id(db, $"INSERT INTO ItemsTable (ItemCode, ItemDescription, MinPrice, ISVAT, QtyinUnite, isService, SalesPrice, ItemBPrice, ItemLastCost) VALUES ('{code}', N'صنف', {min}, {(vat ? 1 : 0)}, {perPack}, {(service ? 1 : 0)}, 20, 8, 9)");
@@ -67,37 +71,39 @@ namespace Tests.Dbl
             var card = new item { ID = itm, QtyinUnite = 6 };
             Assert.Equal(new[] { 12m, 12m, 12m }, new[] { t.getInvoicePirce(card, 1, ""), t.getInvoicePirce(card, 27, "HSPrice"), t.getPriceOnFieldName(card, "PurchasePrice") });
 
-            Assert.Equal(0, InvoiceTools.getBOXACCOUNT().Account_ID);
+            Assert.Equal(0, getBOXACCOUNT().Account_ID);
             int box = Id(db, "INSERT INTO AccountsTable (Account_Number, Account_Name) VALUES (1101, N'الصندوق')");
             Exec(db, $"INSERT INTO BooksAccountsTable (Company_NO, Operation_ID, Book_ID, Db_ID, Cr_ID) VALUES (1, 3, 1, 0, {box})");
-            var acc = InvoiceTools.getBOXACCOUNT();
+            var acc = getBOXACCOUNT();
             Assert.Equal((box, 1101, "الصندوق"), (acc.Account_ID, acc.Account_Number, acc.Account_Name));
 
             // Balance = debit - credit of the year's journal.
             int cust = Id(db, "INSERT INTO AccountsTable (Account_Number, Account_Name) VALUES (1201, N'عميل')");
             var c = new cAccounts { Account_ID = cust, CR_ALLOW = true, CR_LMT = 1000 };
+            var noCredit = new cAccounts { Account_ID = cust };
+            void Jr(int no, decimal db, decimal cr) => Exec(this.db, $"INSERT INTO JournalsTable (issyear, ISSDAT, MOVMNT, JRNO, ACCID, Db, Cr) VALUES (2025, 20250101, 7, {no}, {cust}, {db}, {cr})");
             AppSetting.CRBLC = false;
-            Assert.True(InvoiceTools.Can_Select_Account(new cAccounts { Account_ID = cust }, 7, 'A', 2025));
+            Assert.True(Can_Select_Account(noCredit, 7, 'A', Y));
             AppSetting.CRBLC = true;
-            Assert.False(InvoiceTools.Can_Select_Account(new cAccounts { Account_ID = cust }, 7, 'A', 2025));   // may not take credit, no balance
-            Assert.True(InvoiceTools.Can_Select_Account(new cAccounts { Account_ID = cust }, 3, 'A', 2025));
-            Assert.True(InvoiceTools.Can_Select_Account(c, 7, 'A', 2025));
-            Exec(db, $"INSERT INTO JournalsTable (issyear, ISSDAT, MOVMNT, JRNO, ACCID, Db, Cr) VALUES (2025, 20250101, 7, 1, {cust}, 0, 999)");
-            Assert.True(InvoiceTools.Can_Select_Account(c, 7, 'A', 2025));
-            Assert.False(InvoiceTools.Can_Select_Account(new cAccounts { Account_ID = cust }, 7, 'A', 2025));
-            Exec(db, $"INSERT INTO JournalsTable (issyear, ISSDAT, MOVMNT, JRNO, ACCID, Db, Cr) VALUES (2025, 20250102, 7, 2, {cust}, 0, 1)");
-            Assert.False(InvoiceTools.Can_Select_Account(c, 7, 'A', 2025));                             // -1000 at a limit of 1000
-            Assert.True(InvoiceTools.Can_Select_Account(new cAccounts { Account_ID = cust, CR_ALLOW = true }, 7, 'A', 2025));
-            Exec(db, $"INSERT INTO JournalsTable (issyear, ISSDAT, MOVMNT, JRNO, ACCID, Db, Cr) VALUES (2025, 20250103, 7, 3, {cust}, 1200, 0)");
-            Assert.True(InvoiceTools.Can_Select_Account(new cAccounts { Account_ID = cust }, 7, 'A', 2025));  // debit above credit
+            Assert.False(Can_Select_Account(noCredit, 7, 'A', Y));   // may not take credit, no balance
+            Assert.True(Can_Select_Account(noCredit, 3, 'A', Y));
+            Assert.True(Can_Select_Account(c, 7, 'A', Y));
+            Jr(1, 0, 999);
+            Assert.True(Can_Select_Account(c, 7, 'A', Y));
+            Assert.False(Can_Select_Account(noCredit, 7, 'A', Y));
+            Jr(2, 0, 1);
+            Assert.False(Can_Select_Account(c, 7, 'A', Y));                             // -1000 at a limit of 1000
+            Assert.True(Can_Select_Account(new cAccounts { Account_ID = cust, CR_ALLOW = true }, 7, 'A', Y));
+            Jr(3, 1200, 0);
+            Assert.True(Can_Select_Account(noCredit, 7, 'A', Y));  // debit above credit
 
             // Before saving (the comment's example): limit 500, balance -300, invoice -200 is refused.
             Exec(db, $"UPDATE JournalsTable SET Db = 0, Cr = 300 WHERE JRNO = 3; DELETE FROM JournalsTable WHERE JRNO < 3");
             c.CR_LMT = 500;
-            Assert.False(InvoiceTools.Check_Account_Balance_BeforeSave(c, 7, 'A', 2025, -200));
-            Assert.True(InvoiceTools.Check_Account_Balance_BeforeSave(c, 7, 'A', 2025, -199));
-            Assert.False(InvoiceTools.Check_Account_Balance_BeforeSave(new cAccounts { Account_ID = cust }, 7, 'A', 2025, 0));
-            Assert.True(InvoiceTools.Check_Account_Balance_BeforeSave(new cAccounts(), 3, 'A', 2025, -9999));
+            Assert.False(Check_Account_Balance_BeforeSave(c, 7, 'A', Y, -200));
+            Assert.True(Check_Account_Balance_BeforeSave(c, 7, 'A', Y, -199));
+            Assert.False(Check_Account_Balance_BeforeSave(noCredit, 7, 'A', Y, 0));
+            Assert.True(Check_Account_Balance_BeforeSave(new cAccounts(), 3, 'A', Y, -9999));
         }
 
         [Fact]
@@ -109,18 +115,18 @@ namespace Tests.Dbl
             AppSetting.ZEROSTOCK = true;
             AppSetting.POPCOST = true;
             AppSetting.SalesPriceIncVAT = false;
-            InvoiceToolsWindowsTests.Sta(() =>
+            Sta(() =>
             {
-                Assert.True(InvoiceTools.CheckStock(3, itm, 1, 3) && InvoiceTools.CheckStock(3, svc, 1, 9) && InvoiceTools.CheckStock(4, itm, 1, 9));
-                Assert.False(InvoiceTools.CheckStock(7, itm, 1, 4));
-                Assert.Contains("عفوا لا يوجد رصيد كافي", InvoiceToolsWindowsTests.Toasts());
+                Assert.True(CheckStock(3, itm, 1, 3) && CheckStock(3, svc, 1, 9) && CheckStock(4, itm, 1, 9));
+                Assert.False(CheckStock(7, itm, 1, 4));
+                Assert.Contains("عفوا لا يوجد رصيد كافي", Toasts());
 
-                InvoiceTools.ShowPopCost("S1", true);
-                Assert.Contains(string.Format("أقل سعر  : {0:n} \nمتوسط التكلفة  : {1:n} \nآخر شراء       : 9.0000", 10m, 8m), InvoiceToolsWindowsTests.Toasts());
-                InvoiceTools.ShowPopCost("S1", 1, 4, 0, false);
-                Assert.Contains(string.Format("أقل سعر  : {0:n} \nآخر سعر بيع       : {1:n} \n بنسبة 15.0000 الأسعار شاملة للضريبة", 11.5m, 26.45m), InvoiceToolsWindowsTests.Toasts());
-                InvoiceTools.ShowPopCost("none", true);
-                Assert.Empty(InvoiceToolsWindowsTests.Toasts(5));
+                ShowPopCost("S1", true);
+                Assert.Contains(string.Format("أقل سعر  : {0:n} \nمتوسط التكلفة  : {1:n} \nآخر شراء       : 9.0000", 10m, 8m), Toasts());
+                ShowPopCost("S1", 1, 4, 0, false);
+                Assert.Contains(string.Format("أقل سعر  : {0:n} \nآخر سعر بيع       : {1:n} \n بنسبة 15.0000 الأسعار شاملة للضريبة", 11.5m, 26.45m), Toasts());
+                ShowPopCost("none", true);
+                Assert.Empty(Toasts(5));
             });
         }
     }

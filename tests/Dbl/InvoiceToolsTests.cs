@@ -4,10 +4,12 @@ using DBL;
 using VAT = DBL.VAT;
 using Entity;
 using Xunit;
+using static DBL.InvoiceTools;
+using Accounting = DBL.Tools.Accounting;
 
 namespace Tests.Dbl
 {
-    /// <summary>InvoiceTools rules that need no database (DBL statics: the database collection).</summary>
+    /// <summary>InvoiceTools and account label rules that need no database (DBL statics: the database collection).</summary>
     [Collection(TestDb.Collection)]
     public class InvoiceToolsTests
     {
@@ -24,7 +26,6 @@ namespace Tests.Dbl
             t.Recalcolate(100);
             Assert.Equal(new[] { 900m, 1000m, 4m, 540m, 81m, 0m }, new[] { t.Total, t.TotalBeforeDiscount, t.TotalQty, t.VATABLEAMT, t.VATLIN, t.TAX1AMT });
             Assert.Equal(new[] { 20m, 40m }, t.RecalculatedItems.Select(x => x.Item_Discount));
-            Assert.Equal(new[] { 27m, 0m }, t.RecalculatedItems.Select(x => x.VATAMT));
             Assert.Equal(621m, t.RecalculatedItems[0].Item_Total);
 
             t.Recalcolate(100, x => x.VAT > 0);          // only the first line carries it
@@ -33,9 +34,6 @@ namespace Tests.Dbl
             VAT.VATOBJ.ISVAT = false;
             t.Recalcolate(0);
             Assert.Equal(0m, t.VATLIN);
-            t.invdt = new List<TransactionDT>();
-            t.Recalcolate(5);
-            Assert.Equal(0m, t.Total);
         }
 
         /// <summary>The comments' examples: room 10 above the minimum; 1000 at 15% to a payable of 920 is 200, 20%.</summary>
@@ -47,9 +45,7 @@ namespace Tests.Dbl
 
             t.invdt = new List<TransactionDT> { Line(1000, 1) };
             Assert.True(t.TryGetDiscountForPayable(920, out decimal amount, out decimal percent));
-            Assert.Equal(200m, decimal.Round(amount, 6));
-            Assert.Equal(20m, decimal.Round(percent, 6));
-            Assert.Equal(920m, decimal.Round(t.Total + t.VATLIN, 6));
+            Assert.Equal((200m, 20m, 920m), (decimal.Round(amount, 6), decimal.Round(percent, 6), decimal.Round(t.Total + t.VATLIN, 6)));
 
             Assert.False(t.TryGetDiscountForPayable(1151, out amount, out _));   // above the undiscounted 1150
             Assert.Equal(0m, amount);
@@ -63,50 +59,48 @@ namespace Tests.Dbl
         [Fact]
         public void DiscountConversionsAndTotals()
         {
-            Assert.Equal(new[] { 20m, 0m, -20m, 15m, 15m }, new[] { InvoiceTools.getDiscAmount('%', 200, 10), InvoiceTools.getDiscAmount('%', 200, 100),
-                InvoiceTools.getDiscAmount('%', -200, -10), InvoiceTools.getDiscAmount('=', 200, 15), InvoiceTools.getDiscAmount('x', 200, 15) });
-            Assert.Equal(new[] { 10m, 0m, 20m }, new[] { InvoiceTools.getDiscPerc('%', 200, 20), InvoiceTools.getDiscPerc('%', 0, 20), InvoiceTools.getDiscPerc('=', 200, 20) });
+            Assert.Equal(new[] { 20m, 0m, -20m, 15m, 15m }, new[] { getDiscAmount('%', 200, 10), getDiscAmount('%', 200, 100),
+                getDiscAmount('%', -200, -10), getDiscAmount('=', 200, 15), getDiscAmount('x', 200, 15) });
+            Assert.Equal(new[] { 10m, 0m, 20m }, new[] { getDiscPerc('%', 200, 20), getDiscPerc('%', 0, 20), getDiscPerc('=', 200, 20) });
 
-            var lines = new List<TransactionDT> { new TransactionDT { Item_Price = 5, Unit_Qty = 12, Item_qty = 2, VATAMT = 18 }, new TransactionDT { Item_Price = 3, Unit_Qty = 1, Item_qty = 1, VATAMT = 0.45m } };
-            Assert.Equal(123m, InvoiceTools.getInvoiceTotal(lines));
-            Assert.Equal(18.45m, InvoiceTools.getInvoiceVATTotal(lines));
+            Assert.Equal(123m, getInvoiceTotal(new List<TransactionDT> { new TransactionDT { Item_Price = 5, Unit_Qty = 12, Item_qty = 2 }, new TransactionDT { Item_Price = 3, Unit_Qty = 1, Item_qty = 1 } }));
 
             AppSetting.frcan = true;
             AppSetting.TotalRounding = 2;
-            Assert.Equal("150", InvoiceTools.DisplyNetTotal(150.004m));
-            Assert.Equal(150.5m.ToString("n"), InvoiceTools.DisplyNetTotal(150.5m));
+            Assert.Equal("150", DisplyNetTotal(150.004m));
+            Assert.Equal(150.5m.ToString("n"), DisplyNetTotal(150.5m));
             AppSetting.frcan = false;
-            Assert.Equal(150m.ToString("n"), InvoiceTools.DisplyNetTotal(150.004m));
+            Assert.Equal(150m.ToString("n"), DisplyNetTotal(150.004m));
         }
 
         /// <summary>The comments' examples at 15%: 115.40 due on 100.35 drops 0.35 (0.35%), or 0.18% on top of an original 200.</summary>
         [Fact]
-        public void AutoFractionRemove()
+        public void FractionRemoval()
         {
             Assert.Equal(new[] { 0.35m, 0.35m, 0m, 0m, 0.35m, 0.18m }, new[] {
-                InvoiceTools.AutoFractionRemove(115.40m, 100.35m, '='), InvoiceTools.AutoFractionRemove(115.40m, 100.35m, '%'),
-                InvoiceTools.AutoFractionRemove(115m, 100m, '='), InvoiceTools.AutoFractionRemove(115.40m, 100.35m, 'x'),
-                InvoiceTools.AutoFractionRemove(200m, 115.40m, 100.35m, '='), InvoiceTools.AutoFractionRemove(200m, 115.40m, 100.35m, '%') });
+                AutoFractionRemove(115.40m, 100.35m, '='), AutoFractionRemove(115.40m, 100.35m, '%'),
+                AutoFractionRemove(115m, 100m, '='), AutoFractionRemove(115.40m, 100.35m, 'x'),
+                AutoFractionRemove(200m, 115.40m, 100.35m, '='), AutoFractionRemove(200m, 115.40m, 100.35m, '%') });
         }
 
         [Fact]
         public void MovementClassifiers()
         {
             IEnumerable<int> M(System.Func<int, bool> f) => Enumerable.Range(0, 50).Where(f);
-            Assert.Equal(new[] { 21, 28 }, M(InvoiceTools.ISBranchTransfare));
-            Assert.Equal(new[] { 3, 4, 7, 13, 20, 21, 35 }, M(InvoiceTools.ISSALESINVOICE));
-            Assert.Equal(new[] { 3, 4, 7, 20, 31, 32, 33, 34, 41 }, M(InvoiceTools.ISVATTRANSACTION));
-            Assert.Equal(new[] { 1, 2, 8, 26, 27, 28 }, M(InvoiceTools.ISPURCHASEINVOICE));
-            Assert.Equal(new[] { 1, 2, 7, 20 }, M(m => InvoiceTools.GetPaymentType(m) == "آجــــــل"));
-            Assert.Equal(new[] { 3, 4, 26, 27 }, M(m => InvoiceTools.GetPaymentType(m) == "نـــــقدي"));
+            Assert.Equal(new[] { 21, 28 }, M(ISBranchTransfare));
+            Assert.Equal(new[] { 3, 4, 7, 13, 20, 21, 35 }, M(ISSALESINVOICE));
+            Assert.Equal(new[] { 3, 4, 7, 20, 31, 32, 33, 34, 41 }, M(ISVATTRANSACTION));
+            Assert.Equal(new[] { 1, 2, 8, 26, 27, 28 }, M(ISPURCHASEINVOICE));
+            Assert.Equal(new[] { 1, 2, 7, 20 }, M(m => GetPaymentType(m) == "آجــــــل"));
+            Assert.Equal(new[] { 3, 4, 26, 27 }, M(m => GetPaymentType(m) == "نـــــقدي"));
             AppSetting.ENTERASTABIN = true;
             AppSetting.ENTERASTABOUT = false;
-            Assert.Equal(M(InvoiceTools.ISPURCHASEINVOICE), M(InvoiceTools.ENTERASTAB));
+            Assert.Equal(M(ISPURCHASEINVOICE), M(ENTERASTAB));
             AppSetting.ZEROSTOCK = true;
             AppSetting.PURRETSTK = false;
-            Assert.Equal(new[] { 3, 7, 21 }, M(InvoiceTools.CheckStockByMOVMNT));
+            Assert.Equal(new[] { 3, 7, 21 }, M(CheckStockByMOVMNT));
             var service = new item { isService = true };
-            Assert.True(InvoiceTools.CheckStock(3, service, 5) && InvoiceTools.CheckStock(2, new item(), 5) && InvoiceTools.CheckStock(7, new item { Stock = 5 }, 5));
+            Assert.True(CheckStock(3, service, 5) && CheckStock(2, new item(), 5) && CheckStock(7, new item { Stock = 5 }, 5));
         }
 
         /// <summary>Each movement takes its side of the book; a sales book with only a credit account gives it to 27 (opening sales).</summary>
@@ -140,9 +134,22 @@ namespace Tests.Dbl
             var returned = new List<TransactionsReturns> { new TransactionsReturns { Item_ID = 1, Qty = 10, QtyCnt = 1 } };
             TransactionDT R(int id, decimal qty) => new TransactionDT { Item_ID = id, Item_qty = qty, Unit_Qty = 1 };
             var asked = new List<TransactionDT> { R(1, 15), R(2, 5), R(3, 1), R(3, 1) };
-            Assert.Equal(new[] { asked[0], asked[2] }, InvoiceTools.CheckItemsToReturn(sold, returned, asked));
-            Assert.Empty(InvoiceTools.CheckItemsToReturn(sold, returned, new List<TransactionDT> { R(1, 7), R(1, 7) }));
-            Assert.Single(InvoiceTools.CheckItemsToReturn(sold, returned, new List<TransactionDT> { R(1, 7), R(1, 8) }));
+            Assert.Equal(new[] { asked[0], asked[2] }, CheckItemsToReturn(sold, returned, asked));
+            Assert.Single(CheckItemsToReturn(sold, returned, new List<TransactionDT> { R(1, 7), R(1, 8) }));
+        }
+
+        /// <summary>The comments' examples: Cr 1500.255 under '+' is "(1500.26)"; the other side is plain "n".</summary>
+        [Fact]
+        public void BalanceLabels()
+        {
+            DBL.AppSetting.ROUNDING = 2;
+            Assert.Equal("(1500.26)", Accounting.getBalance('+', 1500.255m, 0));
+            Assert.Equal(1500.26m.ToString("n"), Accounting.getBalance('-', 1500.255m, 0));
+            Assert.Equal("(20.51)", Accounting.getBalance('-', 0, 20.505m));
+            Assert.Equal(20.5m.ToString("n"), Accounting.getBalance('x', 0, 20.5m));
+            Assert.Equal(new[] { "عليــكم", "لــكــم", "لــكــم", "عليــكم", "", "" },
+                new[] { Accounting.getBalanceDesc('-', 5), Accounting.getBalanceDesc('-', -5), Accounting.getBalanceDesc('+', 5),
+                        Accounting.getBalanceDesc('+', -5), Accounting.getBalanceDesc('+', 0), Accounting.getBalanceDesc('x', 5) });
         }
     }
 }

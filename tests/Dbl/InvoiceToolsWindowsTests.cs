@@ -8,6 +8,7 @@ using System.Windows.Forms;
 using DBL;
 using Entity;
 using Xunit;
+using static DBL.InvoiceTools;
 
 namespace Tests.Dbl
 {
@@ -15,8 +16,7 @@ namespace Tests.Dbl
     [Collection(TestDb.Collection)]
     public class InvoiceToolsWindowsTests
     {
-        /// <summary>Runs the body on an STA thread; closes (and records) every dialog the body opens, after
-        /// doing first what `dialog` says with it.</summary>
+        /// <summary>Runs the body on a window (STA) thread of its own.</summary>
         internal static void Sta(Action body)
         {
             Exception error = null;
@@ -27,7 +27,9 @@ namespace Tests.Dbl
             if (error != null) throw new Exception("on the window thread", error);
         }
 
-        /// <summary>Runs act while a timer handles the modal window it opens: texts of the window, then close.</summary>
+        static IEnumerable<Control> All(Control c) => new[] { c }.Concat(c.Controls.Cast<Control>().SelectMany(All));
+
+        /// <summary>Runs act while a timer takes the texts of the modal window it opens, then handles (default: closes) it.</summary>
         static List<string> WithModal(Action act, Action<Form> handle = null)
         {
             var seen = new List<string>();
@@ -39,8 +41,7 @@ namespace Tests.Dbl
                     timer.Stop();
                     // Mono's message box draws its text itself and keeps it in msgbox_text.
                     seen.Add(f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(f) as string);
-                    seen.AddRange(Texts(f));
-                    if (handle != null) handle(f); else f.Close();
+                    (handle ?? (x => x.Close()))(f);
                 }
             };
             timer.Start();
@@ -49,7 +50,22 @@ namespace Tests.Dbl
             return seen;
         }
 
-        static IEnumerable<string> Texts(Control c) => new[] { c.Text }.Concat(c.Controls.Cast<Control>().SelectMany(Texts));
+        /// <summary>Texts of the toasts that come up (on this thread or an open window's), which are then closed.</summary>
+        internal static List<string> Toasts(int tries = 50)
+        {
+            var texts = new List<string>();
+            for (int i = 0; i < tries && texts.Count == 0; i++)
+            {
+                Application.DoEvents();
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "frmToast").ToList())
+                {
+                    texts.AddRange(All(f).Select(c => c.Text));
+                    if (f.InvokeRequired) f.BeginInvoke((Action)f.Close); else f.Close();
+                }
+                if (texts.Count == 0) Thread.Sleep(100);
+            }
+            return texts;
+        }
 
         [Fact]
         public void MessageBoxes()
@@ -58,13 +74,11 @@ namespace Tests.Dbl
             {
                 AppSetting.ZEROSTOCK = true;
                 bool ok = true;
-                var seen = WithModal(() => ok = InvoiceTools.CheckStock(3, new item { Stock = 0 }));
+                Assert.Contains("عفوا لا يوجد رصيد كافي", WithModal(() => ok = CheckStock(3, new item { Stock = 0 })));
                 Assert.False(ok);
-                Assert.Contains("عفوا لا يوجد رصيد كافي", seen);
-                seen = WithModal(() => ok = InvoiceTools.CheckItemSaleStatus(new item { LK = true }));
+                Assert.Contains("لا يمكن بيع هذا الصنف", WithModal(() => ok = CheckItemSaleStatus(new item { LK = true })));
                 Assert.False(ok);
-                Assert.Contains("لا يمكن بيع هذا الصنف", seen);
-                Assert.True(InvoiceTools.CheckItemSaleStatus(new item()) && InvoiceTools.CheckStock(3, new item { Stock = 1 }));
+                Assert.True(CheckItemSaleStatus(new item()) && CheckStock(3, new item { Stock = 1 }));
             });
         }
 
@@ -77,33 +91,16 @@ namespace Tests.Dbl
             {
                 List<item> items = null;
                 // Mono's file dialog: the file name box is the empty combo box, then Open.
-                WithModal(() => items = InvoiceTools.Import_Items_From_File(), f =>
+                WithModal(() => items = Import_Items_From_File(), f =>
                 {
                     All(f).OfType<ComboBox>().First(c => c.Text == "").Text = file;
                     All(f).OfType<Button>().First(b => b.Text == "Open").PerformClick();
                 });
                 Assert.Equal(new[] { ("6281000", 3m, 12.5m, 20261231), ("6282000", 0m, 4m, 0) }, items.Select(i => (i.ItemCode, i.ITMQTY, i.ItemPrice, i.Expired)));
-                WithModal(() => items = InvoiceTools.Import_Items_From_File());
+                WithModal(() => items = Import_Items_From_File());
                 Assert.Empty(items);        // cancelled
             });
             File.Delete(file);
-        }
-
-        /// <summary>Texts of the toasts that come up (on this thread or an open window's), which are then closed.</summary>
-        internal static List<string> Toasts(int tries = 50)
-        {
-            var texts = new List<string>();
-            for (int i = 0; i < tries && texts.Count == 0; i++)
-            {
-                Application.DoEvents();
-                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "frmToast").ToList())
-                {
-                    texts.AddRange(Texts(f));
-                    if (f.InvokeRequired) f.BeginInvoke((Action)f.Close); else f.Close();
-                }
-                if (texts.Count == 0) Thread.Sleep(100);
-            }
-            return texts;
         }
 
         [Fact]
@@ -112,16 +109,16 @@ namespace Tests.Dbl
             Sta(() =>
             {
                 AppSetting.ZEROSTOCK = true;
-                Assert.False(InvoiceTools.CheckStock(7, new item { Stock = 4 }, 5));
+                Assert.False(CheckStock(7, new item { Stock = 4 }, 5));
                 Assert.Contains("عفوا لا يوجد رصيد كافي", Toasts());
                 AppSetting.POPCOST = true;
-                InvoiceTools.ShowPopTotalCost(150, 100, true);
+                ShowPopTotalCost(150, 100, true);
                 Assert.Contains("إجمالي البيع : 150 \nإجمالي التكلفة : 100 \nإجمالي الربح       : 50", Toasts());
-                InvoiceTools.ShowPopInfo("عنوان", "رسالة");
+                ShowPopInfo("عنوان", "رسالة");
                 Assert.Equal(new[] { "", "رسالة", "عنوان" }, Toasts());
-                InvoiceTools.ShowPopTotalCost(150, 100, false);
+                ShowPopTotalCost(150, 100, false);
                 AppSetting.POPCOST = false;
-                InvoiceTools.ShowPopTotalCost(150, 100, true);
+                ShowPopTotalCost(150, 100, true);
                 Assert.Empty(Toasts(5));
 
                 var dg = new DataGridView();
@@ -130,7 +127,7 @@ namespace Tests.Dbl
                 dg.Rows.Add(5, 11, 1, "2", "10.5", "3.15", "24.15", "15", "12", " A1 ", "صنف", "حبة", null, " R1 ");
                 dg.Rows.Add(6, " ", 2, "1", "1");
                 dg.Rows.Add(null, 12, null, "x", null);
-                var lines = InvoiceTools.getObjectList(dg);
+                var lines = getObjectList(dg);
                 Assert.Equal(new[] { 11, 12 }, lines.Select(l => l.Item_ID));
                 var a = lines[0];
                 Assert.Equal((1, 2m, 10.5m, 3.15m, 24.15m, 15m, 12m, "A1", "صنف", "حبة", "", "R1"),
@@ -138,7 +135,5 @@ namespace Tests.Dbl
                 Assert.Equal((0, 0m, 0m, "", ""), (lines[1].INVLN, lines[1].Item_qty, lines[1].Item_Price, lines[1].Item_Note, lines[1].RegisterNO));
             });
         }
-
-        static IEnumerable<Control> All(Control c) => new[] { c }.Concat(c.Controls.Cast<Control>().SelectMany(All));
     }
 }

@@ -26,15 +26,15 @@ namespace Tests.Dbl
         public static void Exec(TestDb db, string sql) => TestDb.Scalar(db.Db, sql);
 
         /// <summary>A posted header of 2025 on machine 1.</summary>
-        public static int Hd(TestDb db, int op, int no, char type = 'S', int customer = 0, int dt = 0, int cr = 0, decimal amount = 0, string mcno = "1") =>
-            Id(db, "INSERT INTO TransactionsTable (Operation_ID, Transaction_No, Transaction_Dates, issyear, MCNO, InvType, Customer_ID, Dt_Account_ID, Cr_Account_ID, " +
-                   "Transaction_Total, Transaction_Amount, VATLIN, Cash_Amount, IsPosted, UUID, Tim, ourref) VALUES " +
-                   $"({op}, {no}, 20250310, 2025, '{mcno}', '{type}', {customer}, {dt}, {cr}, {amount}, {amount}, {amount * 0.15m}, {amount * 1.15m}, 1, '{Guid.NewGuid()}', '10:15:00', '{(op == 4 ? "1" : "")}')");
+        public static int Hd(TestDb db, int op, int no, char type = 'S', int customer = 0, decimal amount = 0) =>
+            Id(db, "INSERT INTO TransactionsTable (Operation_ID, Transaction_No, Transaction_Dates, issyear, InvType, Customer_ID, Transaction_Total, Transaction_Amount, " +
+                   $"VATLIN, Cash_Amount, IsPosted, UUID, Tim, ourref) VALUES ({op}, {no}, 20250310, 2025, '{type}', {customer}, {amount}, {amount}, {amount * 0.15m}, " +
+                   $"{amount * 1.15m}, 1, '{Guid.NewGuid()}', '10:15:00', '{(op == 4 ? "1" : "")}')");
 
-        /// <summary>A line of a header: qty units at price, 15% VAT, warehouse 1.</summary>
-        public static void Ln(int tr, int op, int item, string code, decimal qty, decimal price, int unit = 1, string category = "S") =>
+        /// <summary>A line of a header: qty packs of unit at price, 15% VAT, warehouse 1.</summary>
+        public static void Ln(int tr, int op, int item, string code, decimal qty, decimal price, int unit = 1) =>
             new DAL.TransactionsDT().Save(new Entity.TransactionDT { Transaction_ID = tr, Operation_ID = op, INVLN = 1, Item_ID = item, Item_Code = code, ItemDescription = "صنف " + code,
-                Item_qty = qty, Item_Price = price, Unit_Qty = unit, WH_NO = 1, VAT = category == "S" ? 15 : 0, VATCategoryCode = category, ISSYEAR = 2025, ISSDAT = 20250310 });
+                Item_qty = qty, Item_Price = price, Unit_Qty = unit, WH_NO = 1, VAT = 15, VATCategoryCode = "S", ISSYEAR = 2025, ISSDAT = 20250310 });
 
         public static string AppPath()
         {
