@@ -31,11 +31,13 @@ namespace Tests.Zatca
     [Collection("ZATCA statics")]
     public class ZatcaInvoiceTests : IDisposable
     {
-        private const string PIH = "NWZlY2ViNjZmZmM4NmYzOGQ5NTI3ODZjNmQ2OTZjNzljMmRiYzIzOWRkNGU5MWI0NjcyOWQ3M2EyN2ZiNTdlOQ==";
-        private readonly string app = Path.Combine(Path.GetTempPath(), "zatca-" + Guid.NewGuid().ToString("N"));
+        internal const string PIH = "NWZlY2ViNjZmZmM4NmYzOGQ5NTI3ODZjNmQ2OTZjNzljMmRiYzIzOWRkNGU5MWI0NjcyOWQ3M2EyN2ZiNTdlOQ==";
+        private readonly string app = NewAppPath();
 
-        public ZatcaInvoiceTests()
+        /// <summary>A fresh cCookies.AppPath holding CSR.csr and the ONBOARDING certificate; environment 1.</summary>
+        internal static string NewAppPath()
         {
+            string app = Path.Combine(Path.GetTempPath(), "zatca-" + Guid.NewGuid().ToString("N"));
             string bin = AppDomain.CurrentDomain.BaseDirectory;
             Directory.CreateDirectory(Path.Combine(app, "EINV"));
             Directory.CreateDirectory(Path.Combine(app, "ONBOARDING"));
@@ -43,11 +45,12 @@ namespace Tests.Zatca
                 File.Copy(Path.Combine(bin, f), Path.Combine(app, f));
             cCookies.AppPath = app;
             cCookies.ZatcaAPI = 1;
+            return app;
         }
 
         public void Dispose() => Directory.Delete(app, true);
 
-        private static cUBL Ubl(int movement, char type, string ourref = null, string remark = null) => new cUBL
+        internal static cUBL Ubl(int movement, char type, string ourref = null, string remark = null) => new cUBL
         {
             hd = new TrHD
             {
