@@ -1,3 +1,4 @@
+using System;
 using System.Windows.Forms;
 
 namespace ZalveRix.GUI
@@ -8,6 +9,10 @@ namespace ZalveRix.GUI
     public class frmMain : Form
     {
         protected MenuStrip mnuMain = new MenuStrip();
+        protected ToolStripMenuItem mnuAccounts = new ToolStripMenuItem("الحسابات");
+        protected ToolStripMenuItem mnuReports = new ToolStripMenuItem("التقارير");
+        protected ToolStripMenuItem mnuZatca = new ToolStripMenuItem("الفوترة الإلكترونية");
+        protected ToolStripMenuItem mnuSettings = new ToolStripMenuItem("الإعدادات");
 
         public frmMain()
         {
@@ -16,7 +21,23 @@ namespace ZalveRix.GUI
             RightToLeft = RightToLeft.Yes;
             WindowState = FormWindowState.Maximized;
             MainMenuStrip = mnuMain;
+            mnuMain.Items.AddRange(new ToolStripItem[] { mnuAccounts, mnuReports, mnuZatca, mnuSettings });
             Controls.Add(mnuMain);
+            // Accounts
+
+            // Reports
+
+            // ZATCA
+
+            // Settings
+
+            foreach (ToolStripMenuItem m in mnuMain.Items) m.Visible = m.DropDownItems.Count > 0;
+        }
+
+        /// <summary>Adds an entry to a menu that opens the screen the function makes.</summary>
+        protected void AddEntry(ToolStripMenuItem menu, string text, Func<Form> screen)
+        {
+            menu.DropDownItems.Add(text, null, (s, e) => ShowChild(screen()));
         }
 
         /// <summary>Opens a screen as a child of this window.</summary>
