@@ -17,7 +17,8 @@ using static Tests.Zatca.ZatcaInvoiceTests;
 namespace Tests.Zatca
 {
     /// <summary>WebAPI against the ZATCA stand-in on 127.0.0.1:18080 (tests/App.config), started with --otp 123456.</summary>
-    [Collection("ZATCA statics")]
+    // The library statics (cCookies) are shared with the DBL e-invoice tests of the database collection.
+    [Collection(TestDb.Collection)]
     public class WebApiTests : IDisposable
     {
         private const string Otp = "123456";
