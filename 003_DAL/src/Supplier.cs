@@ -13,9 +13,20 @@ namespace DAL
         public Entity.Supplier FindSupplier(int Account_ID)
         {
             DataTable dt = helper.executeQuery("select top (1) * from SuppliersTable where Account_ID = @Account_ID order by ID", new SqlParameter("@Account_ID", Account_ID));
-            if (dt.Rows.Count == 0)
-                return null;
-            DataRow x = dt.Rows[0];
+            return dt.Rows.Count == 0 ? null : getObject(dt.Rows[0]);
+        }
+
+        /// <summary>All supplier cards, by name.</summary>
+        public List<Entity.Supplier> ListSuppliers()
+        {
+            List<Entity.Supplier> lst = new List<Entity.Supplier>();
+            foreach (DataRow dr in helper.executeQuery("select * from SuppliersTable order by SupplierName").Rows)
+                lst.Add(getObject(dr));
+            return lst;
+        }
+
+        Entity.Supplier getObject(DataRow x)
+        {
             return new Entity.Supplier
             {
                 ID = cRow.Int(x, "ID"),

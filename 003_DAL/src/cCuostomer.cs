@@ -49,11 +49,22 @@ namespace DAL
             return dt.Rows.Count == 0 ? 0 : cRow.Int(dt.Rows[0], "ID");
         }
 
+        /// <summary>All customer cards, by name.</summary>
+        public List<Entity.Customer> ListCustomers()
+        {
+            List<Entity.Customer> lst = new List<Entity.Customer>();
+            foreach (DataRow dr in helper.executeQuery("select * from CustomersTable order by Customer_Name").Rows)
+                lst.Add(getObject(dr));
+            return lst;
+        }
+
         Entity.Customer First(DataTable dt)
         {
-            if (dt.Rows.Count == 0)
-                return null;
-            DataRow x = dt.Rows[0];
+            return dt.Rows.Count == 0 ? null : getObject(dt.Rows[0]);
+        }
+
+        Entity.Customer getObject(DataRow x)
+        {
             return new Entity.Customer
             {
                 Customer_ID = cRow.Int(x, "Customer_ID"),

@@ -17,6 +17,15 @@ namespace DAL.Accounting
             return dt.Rows.Count == 0 ? new Entity.Accounting.cAccounts() : getObject(dt.Rows[0]);
         }
 
+        /// <summary>The accounts of a kind (1 supplier, 2 customer), by number; the kind's main account is left out.</summary>
+        public List<Entity.Accounting.cAccounts> ListAccounts(int Acc_Desc)
+        {
+            List<Entity.Accounting.cAccounts> lst = new List<Entity.Accounting.cAccounts>();
+            foreach (DataRow dr in helper.executeQuery("select * from AccountsTable where Acc_Desc = @Acc_Desc and isMain = 0 order by Account_Number", new SqlParameter("@Acc_Desc", Acc_Desc)).Rows)
+                lst.Add(getObject(dr));
+            return lst;
+        }
+
         /// <summary>
         /// Where new accounts of a kind go: levelid (one below the kind's main account), parentid
         /// (that main account), finalaccount and account_state (the main account's). No rows when

@@ -24,8 +24,13 @@ namespace ZalveRix.GUI
             mnuMain.Items.AddRange(new ToolStripItem[] { mnuAccounts, mnuReports, mnuZatca, mnuSettings });
             Controls.Add(mnuMain);
             // Accounts
+            AddEntry(mnuAccounts, "حسابات العملاء", () => new Accounts.frmSimpeAccount(2));
+            AddEntry(mnuAccounts, "حسابات الموردين", () => new Accounts.frmSimpeAccount(1));
+            AddEntry(mnuAccounts, "السيارات", () => new frmCarDriverList('C'));
+            AddEntry(mnuAccounts, "السائقون", () => new frmCarDriverList('D'));
 
             // Reports
+            AddEntry(mnuReports, "تقرير العمليات الضريبية", () => new Reports.VAT.rptVAT());
 
             // ZATCA
 

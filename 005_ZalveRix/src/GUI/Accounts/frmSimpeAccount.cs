@@ -100,7 +100,7 @@ namespace ZalveRix.GUI.Accounts
 
                 }
                 else
-                    User_Message.Show("الرجاء التحقق من البيانات", null, ToastType.Erorr);
+                    User_Message.Show("الرجاء التحقق من البيانات", null, ToastType.Error);
             }
         }
         public override void FSearch()
