@@ -60,13 +60,15 @@ namespace ZalveRix.GUI
             if (dgResult.CurrentCell == null)
                 return;
 
+            // Closed once the grid has finished with the double-click: Mono's grid still uses its
+            // handle after raising DoubleClick, which throws when a modeless window is already gone.
             if(OType == 'C'){
                 // The grid is bound straight to the list, so the row index is the list index.
                 SelectedCar = _Cars[dgResult.CurrentCell.RowIndex];
-                this.Close();
+                this.BeginInvoke(new Action(this.Close));
             }else if(OType == 'D'){
                 SelectedDriver = _Drivers[dgResult.CurrentCell.RowIndex];
-                this.Close();
+                this.BeginInvoke(new Action(this.Close));
             }
         }
 
