@@ -21,7 +21,7 @@ namespace Tests.Screens
 
         public static frmMain Main()
         {
-            var main = new frmMain { WindowState = FormWindowState.Normal };
+            var main = new frmMain();
             main.Show();
             Application.DoEvents();
             return main;
