@@ -28,6 +28,7 @@ namespace ZalveRix.GUI
             // Reports
 
             // ZATCA
+            AddEntry(mnuZatca, "تقرير الربط مع الزكاه", () => new Zatca.frmReport());
 
             // Settings
 
