@@ -34,6 +34,8 @@ namespace ZalveRix.GUI.Zatca
             // Only the issue date, movement and invoice number select the messages.
             dg.DataSource = msgDAL.List(ISSDAT, MOVMNT, INVNO);
             FFormat();
+            _dgResult = dg;
+            ReportTitle = Text;
         }
 
         private void FFormat()
@@ -87,7 +89,7 @@ namespace ZalveRix.GUI.Zatca
             this.ClientSize = new System.Drawing.Size(597, 425);
             this.Controls.Add(this.dg);
             this.Name = "frmZatcaMessages";
-            this.Text = "frmZatcaMessages";
+            this.Text = "رسائل هيئة الزكاة للفاتورة";
             this.Load += new System.EventHandler(this.frmZatcaMessages_Load);
             this.Controls.SetChildIndex(this.btnPrint, 0);
             this.Controls.SetChildIndex(this.btnExit, 0);
