@@ -35,7 +35,7 @@ namespace Tests.Screens
                 Sql(db, "INSERT INTO CertificatesTable (PC_NO, CustID, AppNO) VALUES ('PC01', 5, 1)");
             Cookies.AppPath = app;
             Cookies.CompInfo = new DAL.Settings().getCompany(1);
-            ZATCA.Zalverix.cCookies.AppPath = app;
+            Cookies.Load_Zatca_Setting("1");
             if (Convert.ToInt32(Sql(db, "SELECT COUNT(*) FROM ZatcaCert")) == 0)
                 Dbl.Setup.Onboard("1");
             Assert.NotNull(Cookies.Load_Zatca_Setting("1"));
@@ -49,8 +49,18 @@ namespace Tests.Screens
             Get<Button>(report, "button1").PerformClick();
             var re = Application.OpenForms.OfType<frmReCreateEInvoice>().Single();
             Application.DoEvents();
+            System.Threading.SynchronizationContext.SetSynchronizationContext(new OnThread(re));
             Assert.Equal(new[] { no.ToString(), "2025", uuid }, new[] { "txtINVNO", "txtISSYEAR", "txtUIID" }.Select(t => Get<TextBox>(re, t).Text));
             return re;
+        }
+
+        /// <summary>Mono's window context posts to the process's first window thread, which an earlier test's
+        /// thread may have been; this one posts to the thread of the given window.</summary>
+        sealed class OnThread : System.Threading.SynchronizationContext
+        {
+            readonly Control c;
+            public OnThread(Control c) { this.c = c; }
+            public override void Post(System.Threading.SendOrPostCallback d, object state) => c.BeginInvoke(d, state);
         }
 
         static string[] Stages(Form re) => new[] { "lblBuildStage", "lblCheckStage", "lblSaveStage", "lblStatus" }.Select(l => Get<Label>(re, l).Text).ToArray();
