@@ -31,6 +31,7 @@ namespace Tests.Screens
         {
             id = Invoice(db, 3, no, 20250510 + no % 10, uuid, true, 3);
             var report = OpenReport(db, out main);
+            // The machine's start: its registration with the web service, the company and its ZATCA certificate.
             if (Convert.ToInt32(Sql(db, "SELECT COUNT(*) FROM CertificatesTable")) == 0)
                 Sql(db, "INSERT INTO CertificatesTable (PC_NO, CustID, AppNO) VALUES ('PC01', 5, 1)");
             Cookies.AppPath = app;
@@ -51,6 +52,7 @@ namespace Tests.Screens
             Application.DoEvents();
             System.Threading.SynchronizationContext.SetSynchronizationContext(new OnThread(re));
             Assert.Equal(new[] { no.ToString(), "2025", uuid }, new[] { "txtINVNO", "txtISSYEAR", "txtUIID" }.Select(t => Get<TextBox>(re, t).Text));
+            Assert.True(Get<TextBox>(re, "txtDetails").Bottom < Get<Button>(re, "btnExit").Top);
             return re;
         }
 

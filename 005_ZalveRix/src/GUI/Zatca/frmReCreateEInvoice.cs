@@ -243,8 +243,8 @@ namespace ZalveRix.GUI.Zatca
             txtINVNO.Text = INVNO.ToString();
             txtISSYEAR.Text = ISSYEAR.ToString();
             txtUIID.Text = UIID ?? string.Empty;
-            // The bottom margin of txtDetails equals groupBox1's left margin of 22.
-            txtDetails.Height = ClientSize.Height - txtDetails.Top - groupBox1.Left;
+            // txtDetails ends 6 above the Exit button, which sits below it on the right.
+            txtDetails.Height = btnExit.Top - txtDetails.Top - 6;
             ShowStage(ReissueStage.Ready, "جاهز لإعادة البناء");
         }
 
