@@ -33,6 +33,7 @@ namespace ZalveRix.GUI
             AddEntry(mnuReports, "تقرير العمليات الضريبية", () => new Reports.VAT.rptVAT());
 
             // ZATCA
+            AddEntry(mnuZatca, "تقرير الربط مع الزكاه", () => new Zatca.frmReport());
 
             // Settings
 
