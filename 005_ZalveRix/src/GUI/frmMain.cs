@@ -30,6 +30,7 @@ namespace ZalveRix.GUI
             // ZATCA
 
             // Settings
+            AddEntry(mnuSettings, "التحقق من الفواتير الإلكترونية", () => new Settings.General.frmCheckEInvoice());
 
             foreach (ToolStripMenuItem m in mnuMain.Items) m.Visible = m.DropDownItems.Count > 0;
         }
