@@ -165,8 +165,9 @@ namespace ZalveRix.GUI.Settings.General
                     var lbl = new Label();
                     lbl.Text = item;
                     lbl.Width = pnlZATCASetting.Width / 2 - 15;
-                    lbl.ForeColor = System.Drawing.Color.DarkRed;
+                    // Added first: the theme recolours a label when it is added to the panel.
                     pnlZATCASetting.Controls.Add(lbl);
+                    lbl.ForeColor = System.Drawing.Color.DarkRed;
                 }
             }
             // Also reached immediately after RunWorkerAsync returns, before the worker finishes.
