@@ -27,9 +27,8 @@ namespace Tests.Screens
         {
             this.db = db;
             db.Use();
-            DBL.AppSetting.Load();
+            Ui.Login();
             DBL.VAT.Load();
-            cUserCookie.DatType = 'G';
             cUserCookie.PCID = "PC01";
             cUserCookie.componyInfo = new DAL.Settings().getCompany(1);
             Cookies.AppPath = cCookies.AppPath = app;
@@ -41,39 +40,21 @@ namespace Tests.Screens
 
         public void Dispose() => Directory.Delete(app, true);
 
-        static T Get<T>(Control f, string name) where T : Control => (T)f.Controls.Find(name, true)[0];
+        static frmCheckEInvoice Open(frmMain main) => (frmCheckEInvoice)Ui.Open(main, "الإعدادات", "التحقق من الفواتير الإلكترونية");
 
-        /// <summary>The main window, and its Settings entry pressed as a user would.</summary>
-        static frmCheckEInvoice Open(frmMain main)
-        {
-            main.Show();
-            var settings = main.MainMenuStrip.Items.Cast<ToolStripMenuItem>().Single(m => m.Text == "الإعدادات");
-            settings.DropDownItems.Cast<ToolStripItem>().Single(i => i.Text == "التحقق من الفواتير الإلكترونية").PerformClick();
-            Application.DoEvents();
-            return main.MdiChildren.OfType<frmCheckEInvoice>().Single();
-        }
-
-        /// <summary>Runs act while a timer answers the message box it opens with Yes; gives the box's text (null: none).</summary>
-        static string AnswerYes(Form home, Action act)
+        /// <summary>Presses "تنفيذ", answering Yes to the count it asks about; gives the question (null: none).</summary>
+        static string Run(frmCheckEInvoice f)
         {
             string text = null;
-            var timer = new Timer { Interval = 200 };
-            timer.Tick += (s, e) =>
+            Ui.Modal(() => Ui.Click(f, "btnShow"), m =>
             {
-                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
-                {
-                    timer.Stop();
-                    // Mono's message box keeps its text in msgbox_text.
-                    text = f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(f) as string;
-                    // Mono's window context posts a worker's progress and completion to the first window thread
-                    // of the process (the program has one, the tests several): here they come back to this one.
-                    System.Threading.SynchronizationContext.SetSynchronizationContext(new ThisThread(home));
-                    f.DialogResult = DialogResult.Yes;
-                }
-            };
-            timer.Start();
-            act();
-            timer.Stop();
+                // Mono's message box keeps its text in msgbox_text.
+                text = m.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(m) as string;
+                // Mono's window context posts a worker's progress and completion to the first window thread
+                // of the process (the program has one, the tests several): here they come back to this one.
+                System.Threading.SynchronizationContext.SetSynchronizationContext(new ThisThread(f));
+                m.DialogResult = DialogResult.Yes;
+            });
             return text;
         }
 
@@ -91,16 +72,15 @@ namespace Tests.Screens
             Cookies.VATOBJ = new Entity.VAT { VATNO = "300000000000004" };
             InvoiceToolsWindowsTests.Sta(() =>
             {
-                using (var main = new frmMain())
+                using (var main = Ui.Main())
                 {
                     var f = Open(main);
-                    string asked = AnswerYes(f, () => Get<Button>(f, "btnShow").PerformClick());
-                    Assert.Null(asked);
-                    var labels = Get<FlowLayoutPanel>(f, "pnlZATCASetting").Controls.Cast<Label>().ToList();
+                    Assert.Null(Run(f));
+                    var labels = Ui.Get<FlowLayoutPanel>(f, "pnlZATCASetting").Controls.Cast<Label>().ToList();
                     Assert.Equal(new[] { "الرجاء التحقق من السجل التجاري", "الرجاء التحقق من إدخال رقم ضريبي صحيحح" }, labels.Select(l => l.Text));
                     Assert.All(labels, l => Assert.Equal(System.Drawing.Color.DarkRed, l.ForeColor));
-                    Assert.Equal(0, Get<ProgressBar>(f, "progressBar1").Value);
-                    Assert.False(Get<Button>(f, "btnManulUpdate").Visible);
+                    Assert.Equal(0, Ui.Get<ProgressBar>(f, "progressBar1").Value);
+                    Assert.False(Ui.Get<Button>(f, "btnManulUpdate").Visible);
                 }
             });
         }
@@ -114,27 +94,26 @@ namespace Tests.Screens
             Setup.Ln(c, 4, 1, "1001", 1, 5);
             InvoiceToolsWindowsTests.Sta(() =>
             {
-                using (var main = new frmMain())
+                using (var main = Ui.Main())
                 {
                     var f = Open(main);
-                    Get<TextBox>(Get<Control>(f, "dtFrom"), "txtDate").Text = "2025/03/01";
-                    Get<TextBox>(Get<Control>(f, "dtTo"), "txtDate").Text = "2025/03/31";
-                    Get<CheckBox>(f, "checkBox1").Checked = true;   // cash sale (3)
-                    Get<CheckBox>(f, "checkBox2").Checked = true;   // credit sale (7)
-                    string asked = AnswerYes(f, () => Get<Button>(f, "btnShow").PerformClick());
-                    Assert.Equal("يوجد عدد 2", asked);
+                    Ui.Get<TextBox>(Ui.Get<Control>(f, "dtFrom"), "txtDate").Text = "2025/03/01";
+                    Ui.Get<TextBox>(Ui.Get<Control>(f, "dtTo"), "txtDate").Text = "2025/03/31";
+                    Ui.Get<CheckBox>(f, "checkBox1").Checked = true;   // cash sale (3)
+                    Ui.Get<CheckBox>(f, "checkBox2").Checked = true;   // credit sale (7)
+                    Assert.Equal("يوجد عدد 2", Run(f));
 
-                    var manual = Get<Button>(f, "btnManulUpdate");
+                    var manual = Ui.Get<Button>(f, "btnManulUpdate");
                     var until = DateTime.Now.AddSeconds(60);
                     while (!manual.Visible && DateTime.Now < until) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
                     Assert.True(manual.Visible);
                     Assert.False(string.IsNullOrEmpty(cCookies.CCSID?.binarySecurityToken));
-                    var bar = Get<ProgressBar>(f, "progressBar1");
+                    var bar = Ui.Get<ProgressBar>(f, "progressBar1");
                     Assert.Equal(2, bar.Maximum);
                     Assert.Equal(2, bar.Value);
 
                     manual.PerformClick();
-                    var grid = Get<DataGridView>(f, "dgResult");
+                    var grid = Ui.Get<DataGridView>(f, "dgResult");
                     var rows = grid.Rows.Cast<DataGridViewRow>().Where(r => !r.IsNewRow).ToList();
                     Assert.Equal(2, rows.Count);
                     Assert.All(rows, r => Assert.True(Guid.TryParse(r.Cells["UUID"].Value.ToString(), out _)));
@@ -148,11 +127,11 @@ namespace Tests.Screens
                     Application.DoEvents();
                     using (var inv = Application.OpenForms.OfType<frmEInvoice>().Single())
                     {
-                        Assert.Equal(uuid, Get<TextBox>(inv, "txtUUID").Text);
-                        Assert.NotEmpty(Get<TextBox>(inv, "txtHash").Text);
-                        Assert.NotEmpty(Get<TextBox>(inv, "txtQR").Text);
-                        Assert.Contains("<cbc:UUID>" + uuid + "</cbc:UUID>", Get<TextBox>(inv, "txtXML").Text);
-                        var msg = Get<DataGridView>(inv, "dgMsg");
+                        Assert.Equal(uuid, Ui.Get<TextBox>(inv, "txtUUID").Text);
+                        Assert.NotEmpty(Ui.Get<TextBox>(inv, "txtHash").Text);
+                        Assert.NotEmpty(Ui.Get<TextBox>(inv, "txtQR").Text);
+                        Assert.Contains("<cbc:UUID>" + uuid + "</cbc:UUID>", Ui.Get<TextBox>(inv, "txtXML").Text);
+                        var msg = Ui.Get<DataGridView>(inv, "dgMsg");
                         Assert.Equal("invalid-signing-certificate", msg.Rows[0].Cells["code"].Value);
                     }
                 }

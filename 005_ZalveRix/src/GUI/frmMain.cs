@@ -24,10 +24,16 @@ namespace ZalveRix.GUI
             mnuMain.Items.AddRange(new ToolStripItem[] { mnuAccounts, mnuReports, mnuZatca, mnuSettings });
             Controls.Add(mnuMain);
             // Accounts
+            AddEntry(mnuAccounts, "حسابات العملاء", () => new Accounts.frmSimpeAccount(2));
+            AddEntry(mnuAccounts, "حسابات الموردين", () => new Accounts.frmSimpeAccount(1));
+            AddEntry(mnuAccounts, "السيارات", () => new frmCarDriverList('C'));
+            AddEntry(mnuAccounts, "السائقون", () => new frmCarDriverList('D'));
 
             // Reports
+            AddEntry(mnuReports, "تقرير العمليات الضريبية", () => new Reports.VAT.rptVAT());
 
             // ZATCA
+            AddEntry(mnuZatca, "تقرير الربط مع الزكاه", () => new Zatca.frmReport());
 
             // Settings
             AddEntry(mnuSettings, "التحقق من الفواتير الإلكترونية", () => new Settings.General.frmCheckEInvoice());
