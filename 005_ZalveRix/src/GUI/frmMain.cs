@@ -36,6 +36,7 @@ namespace ZalveRix.GUI
             AddEntry(mnuZatca, "تقرير الربط مع الزكاه", () => new Zatca.frmReport());
 
             // Settings
+            AddEntry(mnuSettings, "التحقق من الفواتير الإلكترونية", () => new Settings.General.frmCheckEInvoice());
 
             foreach (ToolStripMenuItem m in mnuMain.Items) m.Visible = m.DropDownItems.Count > 0;
         }
