@@ -92,6 +92,7 @@ namespace POS
 
             // المطلوب يساوي المبلغ مع الضريبة
             lblNet.Text = Math.Round((Total + TAX1AMT + VATLIN), 2, MidpointRounding.AwayFromZero).ToString();
+            txtNet.Text = lblNet.Text;
 
             // إذا كان نوع الخصم نسبة مئوية نُظهر علامة %
             if (DBL.AppSetting.DISCTYPE == '%') lblDISCTYPE.Visible = true;
@@ -199,6 +200,7 @@ namespace POS
                 txtVAT.Text = Math.Round(dbl.VATLIN, 2, System.MidpointRounding.AwayFromZero).ToString();
 
                 txtTAX1.Text = Math.Round(dbl.TAX1AMT, 2, System.MidpointRounding.AwayFromZero).ToString();
+                txtNet.Text = Math.Round(dbl.Total + dbl.TAX1AMT + dbl.VATLIN, 2, System.MidpointRounding.AwayFromZero).ToString();
             }
             VATABLEAMT = dbl.VATABLEAMT;
             // Read again because the discount text may have just been reset.
