@@ -1,4 +1,6 @@
 using System;
+using System.Configuration;
+using System.IO;
 using System.Windows.Forms;
 
 namespace POS
@@ -6,7 +8,8 @@ namespace POS
     static class Program
     {
         /// <summary>
-        /// The POS start: POS.exe &lt;Transaction_ID&gt; opens the payment dialog for that stored invoice.
+        /// The POS start: POS.exe &lt;Transaction_ID&gt; opens the payment dialog for that stored
+        /// invoice and, once it closes, writes its result to standard output.
         /// </summary>
         [STAThread]
         static int Main(string[] args)
@@ -19,6 +22,25 @@ namespace POS
                 Console.Error.WriteLine("usage: POS.exe <Transaction_ID>");
                 return 2;
             }
+            cSingleTone.Lang = (ConfigurationManager.AppSettings["Lang"] ?? "A")[0];
+            DAL.cSingletone.Load();
+            DAL.DBSetup.Create(Path.Combine(Application.StartupPath, "Database", "schema.sql"));
+            DBL.AppSetting.Load();
+            DBL.VAT.Load();
+
+            var lines = new DAL.TransactionsDT().getTransactionDetails(id);
+            // The pre-discount net of the stored lines.
+            var tools = new DBL.InvoiceTools { invdt = lines };
+            tools.Recalcolate(0);
+            var frm = new frmTotals { InvDTs = lines, Total = tools.Total };
+            Application.Run(frm);
+
+            Console.WriteLine("status=" + frm.status);
+            Console.WriteLine("CASH=" + frm.CASH);
+            Console.WriteLine("CARD=" + frm.CARD);
+            Console.WriteLine("PAID=" + frm.PAID);
+            Console.WriteLine("Discount=" + frm.Discount);
+            Console.WriteLine("Net=" + frm.Net);
             return 0;
         }
     }

@@ -19,6 +19,7 @@ namespace ZalveRix.GUI
             Text = "ZalveRix";
             IsMdiContainer = true;
             RightToLeft = RightToLeft.Yes;
+            Size = new System.Drawing.Size(1024, 700);
             WindowState = FormWindowState.Maximized;
             MainMenuStrip = mnuMain;
             mnuMain.Items.AddRange(new ToolStripItem[] { mnuAccounts, mnuReports, mnuZatca, mnuSettings });
@@ -39,6 +40,7 @@ namespace ZalveRix.GUI
             AddEntry(mnuSettings, "التحقق من الفواتير الإلكترونية", () => new Settings.General.frmCheckEInvoice());
 
             foreach (ToolStripMenuItem m in mnuMain.Items) m.Visible = m.DropDownItems.Count > 0;
+            Load += (s, e) => Theme.ThemeManager.Apply(this);
         }
 
         /// <summary>Adds an entry to a menu that opens the screen the function makes.</summary>
