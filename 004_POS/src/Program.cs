@@ -28,11 +28,7 @@ namespace POS
             DBL.AppSetting.Load();
             DBL.VAT.Load();
 
-            var lines = new DAL.TransactionsDT().getTransactionDetails(id);
-            // The pre-discount net of the stored lines.
-            var tools = new DBL.InvoiceTools { invdt = lines };
-            tools.Recalcolate(0);
-            var frm = new frmTotals { InvDTs = lines, Total = tools.Total };
+            var frm = PaymentDialog(id);
             Application.Run(frm);
 
             Console.WriteLine("status=" + frm.status);
@@ -42,6 +38,15 @@ namespace POS
             Console.WriteLine("Discount=" + frm.Discount);
             Console.WriteLine("Net=" + frm.Net);
             return 0;
+        }
+
+        /// <summary>The payment dialog for a stored invoice: its lines, and their pre-discount net as Total.</summary>
+        internal static frmTotals PaymentDialog(int Transaction_ID)
+        {
+            var lines = new DAL.TransactionsDT().getTransactionDetails(Transaction_ID);
+            var tools = new DBL.InvoiceTools { invdt = lines };
+            tools.Recalcolate(0);
+            return new frmTotals { InvDTs = lines, Total = tools.Total };
         }
     }
 }
