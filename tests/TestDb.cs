@@ -4,6 +4,9 @@ using System.IO;
 using System.Text.RegularExpressions;
 using Xunit;
 
+// The windows, toasts and message boxes of one test would be taken for another's: one test at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests
 {
     /// <summary>

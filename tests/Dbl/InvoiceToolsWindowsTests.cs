@@ -20,7 +20,12 @@ namespace Tests.Dbl
         internal static void Sta(Action body)
         {
             Exception error = null;
-            var t = new Thread(() => { try { body(); } catch (Exception e) { error = e; } });
+            var t = new Thread(() =>
+            {
+                try { body(); } catch (Exception e) { error = e; }
+                // Nothing of this test stays open: a later test's toast would go to a window of this ended thread.
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => !f.InvokeRequired).ToList()) f.Dispose();
+            }) { IsBackground = true };
             t.SetApartmentState(ApartmentState.STA);
             t.Start();
             Assert.True(t.Join(60000));
@@ -90,11 +95,16 @@ namespace Tests.Dbl
             Sta(() =>
             {
                 List<item> items = null;
-                // Mono's file dialog: the file name box is the empty combo box, then Open.
+                // Mono's file dialog: the file name box is the empty combo box, then Open. It checks that the folder it
+                // shows exists (the remembered one, else ~/Desktop, may not), so the file's folder is opened first.
                 WithModal(() => items = Import_Items_From_File(), f =>
                 {
-                    All(f).OfType<ComboBox>().First(c => c.Text == "").Text = file;
-                    All(f).OfType<Button>().First(b => b.Text == "Open").PerformClick();
+                    var name = All(f).OfType<ComboBox>().First(c => c.Text == "");
+                    foreach (string s in new[] { Path.GetDirectoryName(file), file })
+                    {
+                        name.Text = s;
+                        All(f).OfType<Button>().First(b => b.Text == "Open").PerformClick();
+                    }
                 });
                 Assert.Equal(new[] { ("6281000", 3m, 12.5m, 20261231), ("6282000", 0m, 4m, 0) }, items.Select(i => (i.ItemCode, i.ITMQTY, i.ItemPrice, i.Expired)));
                 WithModal(() => items = Import_Items_From_File());
