@@ -52,17 +52,10 @@ namespace Tests.Screens
                 text = m.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(m) as string;
                 // Mono's window context posts a worker's progress and completion to the first window thread
                 // of the process (the program has one, the tests several): here they come back to this one.
-                System.Threading.SynchronizationContext.SetSynchronizationContext(new ThisThread(f));
+                System.Threading.SynchronizationContext.SetSynchronizationContext(new Ui.OnThread(f));
                 m.DialogResult = DialogResult.Yes;
             });
             return text;
-        }
-
-        class ThisThread : System.Threading.SynchronizationContext
-        {
-            readonly Control c;
-            public ThisThread(Control c) { this.c = c; }
-            public override void Post(System.Threading.SendOrPostCallback d, object state) => c.BeginInvoke(d, state);
         }
 
         [Fact]

@@ -50,19 +50,10 @@ namespace Tests.Screens
             Get<Button>(report, "button1").PerformClick();
             var re = Application.OpenForms.OfType<frmReCreateEInvoice>().Single();
             Application.DoEvents();
-            System.Threading.SynchronizationContext.SetSynchronizationContext(new OnThread(re));
+            System.Threading.SynchronizationContext.SetSynchronizationContext(new Ui.OnThread(re));
             Assert.Equal(new[] { no.ToString(), "2025", uuid }, new[] { "txtINVNO", "txtISSYEAR", "txtUIID" }.Select(t => Get<TextBox>(re, t).Text));
             Assert.True(Get<TextBox>(re, "txtDetails").Bottom < Get<Button>(re, "btnExit").Top);
             return re;
-        }
-
-        /// <summary>Mono's window context posts to the process's first window thread, which an earlier test's
-        /// thread may have been; this one posts to the thread of the given window.</summary>
-        sealed class OnThread : System.Threading.SynchronizationContext
-        {
-            readonly Control c;
-            public OnThread(Control c) { this.c = c; }
-            public override void Post(System.Threading.SendOrPostCallback d, object state) => c.BeginInvoke(d, state);
         }
 
         static string[] Stages(Form re) => new[] { "lblBuildStage", "lblCheckStage", "lblSaveStage", "lblStatus" }.Select(l => Get<Label>(re, l).Text).ToArray();

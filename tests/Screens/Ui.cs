@@ -74,6 +74,15 @@ namespace Tests.Screens
             Click(dialog, "btnOK");
         }
 
+        /// <summary>Mono's window context posts to the process's first window thread, which an earlier test's
+        /// thread may have been; this one posts to the thread of the given window.</summary>
+        public sealed class OnThread : System.Threading.SynchronizationContext
+        {
+            readonly Control c;
+            public OnThread(Control c) { this.c = c; }
+            public override void Post(System.Threading.SendOrPostCallback d, object state) => c.BeginInvoke(d, state);
+        }
+
         /// <summary>Texts of the toasts up now, which are then closed.</summary>
         public static List<string> Toasts() => Dbl.InvoiceToolsWindowsTests.Toasts();
     }

@@ -1,126 +1,29 @@
-using System;
-using System.Collections.Generic;
-using System.Windows.Forms;
+using System.Collections;
 using Entity.Accounting;
 
 namespace ZalveRix.GUI.Accounts
 {
     /// <summary>
-    /// Picker of the accounts of one kind (Acc_Desc: 1 supplier, 2 customer). A double-click on a
-    /// row, or اختيار, sets SelectedAccount and closes; closing otherwise leaves it null.
+    /// Picker of the accounts of one kind (Acc_Desc: 1 supplier, 2 customer): SelectedAccount, null
+    /// when nothing was picked.
     /// </summary>
-    public class frmListAccount : BaseForm
+    public class frmListAccount : frmPick
     {
         public int Acc_Desc { get; set; }
         public cAccounts SelectedAccount { get; set; }
-        private List<cAccounts> _Accounts;
-
-        private DataGridView dgResult;
-        private Panel pnlButtons;
-        private Button btnOK;
-        private Button btnClose;
 
         public frmListAccount()
         {
-            InitializeComponent();
-        }
-
-        private void frmListAccount_Load(object sender, EventArgs e)
-        {
-            _Accounts = new DAL.Accounting.Accounts().ListAccounts(Acc_Desc);
-            dgResult.DataSource = _Accounts;
-        }
-
-        /// <summary>The grid is bound straight to the list, so the row index is the list index.</summary>
-        private void Select_Object(object sender, EventArgs e)
-        {
-            if (dgResult.CurrentRow == null)
-                return;
-            SelectedAccount = _Accounts[dgResult.CurrentRow.Index];
-            DialogResult = DialogResult.OK;
-            Close();
-        }
-
-        private void dgResult_CellDoubleClick(object sender, DataGridViewCellEventArgs e)
-        {
-            if (e.RowIndex >= 0)
-                Select_Object(sender, e);
-        }
-
-        private void InitializeComponent()
-        {
-            dgResult = new DataGridView();
-            pnlButtons = new Panel();
-            btnOK = new Button();
-            btnClose = new Button();
-            ((System.ComponentModel.ISupportInitialize)(dgResult)).BeginInit();
-            pnlButtons.SuspendLayout();
-            SuspendLayout();
-            // 
-            // dgResult
-            // 
-            dgResult.AllowUserToAddRows = false;
-            dgResult.AllowUserToDeleteRows = false;
-            dgResult.AutoGenerateColumns = false;
-            dgResult.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill;
-            dgResult.Columns.Add(new DataGridViewTextBoxColumn { Name = "Account_Number", DataPropertyName = "Account_Number", HeaderText = "الرقم", FillWeight = 60 });
-            dgResult.Columns.Add(new DataGridViewTextBoxColumn { Name = "Account_Name", DataPropertyName = "Account_Name", HeaderText = "الإسم", FillWeight = 160 });
-            dgResult.Columns.Add(new DataGridViewTextBoxColumn { Name = "VATNO", DataPropertyName = "VATNO", HeaderText = "الرقم الضريبي", FillWeight = 100 });
-            dgResult.Columns.Add(new DataGridViewTextBoxColumn { Name = "Mobile_Number", DataPropertyName = "Mobile_Number", HeaderText = "الجوال", FillWeight = 80 });
-            dgResult.Dock = DockStyle.Fill;
-            dgResult.MultiSelect = false;
-            dgResult.Name = "dgResult";
-            dgResult.ReadOnly = true;
-            dgResult.RowHeadersVisible = false;
-            dgResult.SelectionMode = DataGridViewSelectionMode.FullRowSelect;
-            dgResult.TabIndex = 0;
-            dgResult.CellDoubleClick += new DataGridViewCellEventHandler(dgResult_CellDoubleClick);
-            // 
-            // btnOK
-            // 
-            btnOK.Anchor = AnchorStyles.Top | AnchorStyles.Right;
-            btnOK.Location = new System.Drawing.Point(418, 8);
-            btnOK.Name = "btnOK";
-            btnOK.Size = new System.Drawing.Size(90, 34);
-            btnOK.TabIndex = 1;
-            btnOK.Text = "اختيار";
-            btnOK.Click += new EventHandler(Select_Object);
-            // 
-            // btnClose
-            // 
-            btnClose.Anchor = AnchorStyles.Top | AnchorStyles.Right;
-            btnClose.DialogResult = DialogResult.Cancel;
-            btnClose.Location = new System.Drawing.Point(322, 8);
-            btnClose.Name = "btnClose";
-            btnClose.Size = new System.Drawing.Size(90, 34);
-            btnClose.TabIndex = 2;
-            btnClose.Text = "إغلاق";
-            // 
-            // pnlButtons
-            // 
-            pnlButtons.Controls.Add(btnOK);
-            pnlButtons.Controls.Add(btnClose);
-            pnlButtons.Dock = DockStyle.Bottom;
-            pnlButtons.Name = "pnlButtons";
-            pnlButtons.Size = new System.Drawing.Size(520, 50);
-            pnlButtons.TabIndex = 3;
-            // 
-            // frmListAccount
-            // 
-            AcceptButton = btnOK;
-            CancelButton = btnClose;
-            ClientSize = new System.Drawing.Size(520, 420);
-            Controls.Add(dgResult);
-            Controls.Add(pnlButtons);
-            MinimizeBox = false;
+            AddColumn("Account_Number", "الرقم", 60);
+            AddColumn("Account_Name", "الإسم", 160);
+            AddColumn("VATNO", "الرقم الضريبي", 100);
+            AddColumn("Mobile_Number", "الجوال", 80);
             Name = "frmListAccount";
-            ShowInTaskbar = false;
-            StartPosition = FormStartPosition.CenterParent;
             Text = "قائمة الحسابات";
-            Load += new EventHandler(frmListAccount_Load);
-            ((System.ComponentModel.ISupportInitialize)(dgResult)).EndInit();
-            pnlButtons.ResumeLayout(false);
-            ResumeLayout(false);
         }
+
+        protected override IList List() { return new DAL.Accounting.Accounts().ListAccounts(Acc_Desc); }
+
+        protected override void Pick(object row) { SelectedAccount = (cAccounts)row; }
     }
 }

@@ -1,123 +1,25 @@
-using System;
-using System.Collections.Generic;
-using System.Windows.Forms;
+using System.Collections;
 
 namespace ZalveRix.GUI.Supplier
 {
     /// <summary>
-    /// Finds a supplier card. A double-click on a row, or اختيار, sets Supllier and closes;
-    /// closing otherwise leaves it null.
+    /// Finds a supplier card: Supllier, null when nothing was picked.
     /// </summary>
-    public class frmFind : BaseForm
+    public class frmFind : frmPick
     {
         public Entity.Supplier Supllier { get; set; }
-        private List<Entity.Supplier> _Suppliers;
-
-        private DataGridView dgResult;
-        private Panel pnlButtons;
-        private Button btnOK;
-        private Button btnClose;
 
         public frmFind()
         {
-            InitializeComponent();
-        }
-
-        private void frmFind_Load(object sender, EventArgs e)
-        {
-            _Suppliers = new DAL.Supplier().ListSuppliers();
-            dgResult.DataSource = _Suppliers;
-        }
-
-        /// <summary>The grid is bound straight to the list, so the row index is the list index.</summary>
-        private void Select_Object(object sender, EventArgs e)
-        {
-            if (dgResult.CurrentRow == null)
-                return;
-            Supllier = _Suppliers[dgResult.CurrentRow.Index];
-            DialogResult = DialogResult.OK;
-            Close();
-        }
-
-        private void dgResult_CellDoubleClick(object sender, DataGridViewCellEventArgs e)
-        {
-            if (e.RowIndex >= 0)
-                Select_Object(sender, e);
-        }
-
-        private void InitializeComponent()
-        {
-            dgResult = new DataGridView();
-            pnlButtons = new Panel();
-            btnOK = new Button();
-            btnClose = new Button();
-            ((System.ComponentModel.ISupportInitialize)(dgResult)).BeginInit();
-            pnlButtons.SuspendLayout();
-            SuspendLayout();
-            // 
-            // dgResult
-            // 
-            dgResult.AllowUserToAddRows = false;
-            dgResult.AllowUserToDeleteRows = false;
-            dgResult.AutoGenerateColumns = false;
-            dgResult.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill;
-            dgResult.Columns.Add(new DataGridViewTextBoxColumn { Name = "SupplierName", DataPropertyName = "SupplierName", HeaderText = "الإسم", FillWeight = 160 });
-            dgResult.Columns.Add(new DataGridViewTextBoxColumn { Name = "SupplierMobile", DataPropertyName = "SupplierMobile", HeaderText = "الجوال", FillWeight = 80 });
-            dgResult.Columns.Add(new DataGridViewTextBoxColumn { Name = "VATNO", DataPropertyName = "VATNO", HeaderText = "الرقم الضريبي", FillWeight = 100 });
-            dgResult.Dock = DockStyle.Fill;
-            dgResult.MultiSelect = false;
-            dgResult.Name = "dgResult";
-            dgResult.ReadOnly = true;
-            dgResult.RowHeadersVisible = false;
-            dgResult.SelectionMode = DataGridViewSelectionMode.FullRowSelect;
-            dgResult.TabIndex = 0;
-            dgResult.CellDoubleClick += new DataGridViewCellEventHandler(dgResult_CellDoubleClick);
-            // 
-            // btnOK
-            // 
-            btnOK.Anchor = AnchorStyles.Top | AnchorStyles.Right;
-            btnOK.Location = new System.Drawing.Point(418, 8);
-            btnOK.Name = "btnOK";
-            btnOK.Size = new System.Drawing.Size(90, 34);
-            btnOK.TabIndex = 1;
-            btnOK.Text = "اختيار";
-            btnOK.Click += new EventHandler(Select_Object);
-            // 
-            // btnClose
-            // 
-            btnClose.Anchor = AnchorStyles.Top | AnchorStyles.Right;
-            btnClose.DialogResult = DialogResult.Cancel;
-            btnClose.Location = new System.Drawing.Point(322, 8);
-            btnClose.Name = "btnClose";
-            btnClose.Size = new System.Drawing.Size(90, 34);
-            btnClose.TabIndex = 2;
-            btnClose.Text = "إغلاق";
-            // 
-            // pnlButtons
-            // 
-            pnlButtons.Controls.Add(btnOK);
-            pnlButtons.Controls.Add(btnClose);
-            pnlButtons.Dock = DockStyle.Bottom;
-            pnlButtons.Name = "pnlButtons";
-            pnlButtons.Size = new System.Drawing.Size(520, 50);
-            pnlButtons.TabIndex = 3;
-            // 
-            // frmFind
-            // 
-            AcceptButton = btnOK;
-            CancelButton = btnClose;
-            ClientSize = new System.Drawing.Size(520, 420);
-            Controls.Add(dgResult);
-            Controls.Add(pnlButtons);
-            MinimizeBox = false;
+            AddColumn("SupplierName", "الإسم", 160);
+            AddColumn("SupplierMobile", "الجوال", 80);
+            AddColumn("VATNO", "الرقم الضريبي", 100);
             Name = "frmFind";
-            ShowInTaskbar = false;
-            StartPosition = FormStartPosition.CenterParent;
             Text = "البحث عن مورد";
-            Load += new EventHandler(frmFind_Load);
-            ((System.ComponentModel.ISupportInitialize)(dgResult)).EndInit();
-            pnlButtons.ResumeLayout(false);
-            ResumeLayout(false);
         }
+
+        protected override IList List() { return new DAL.Supplier().ListSuppliers(); }
+
+        protected override void Pick(object row) { Supllier = (Entity.Supplier)row; }
     }
 }
