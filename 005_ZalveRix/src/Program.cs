@@ -58,6 +58,8 @@ namespace ZalveRix
 
             Application.Run(new frmMain());
             sync.Cancel();
+            // The reporting loop never exits and sleeps on a pool thread, which Mono waits for.
+            Environment.Exit(0);
         }
     }
 }
