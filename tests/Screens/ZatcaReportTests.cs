@@ -154,6 +154,19 @@ namespace Tests.Screens
             Run(f, 20250301, 20250331, 1);
             Assert.Equal(new[] { 5 }, Numbers(dg));
             Assert.Equal(new[] { "1", "0" }, new[] { Get<TextBox>(f, "txtSent").Text, Get<TextBox>(f, "txtNotSent").Text });
+
+            // An empty result after rows (no unsent tax invoice, then a period without e-invoices) shows no rows; the next run lists again.
+            unsent.Checked = true;
+            Assert.Empty(Numbers(dg));
+            Assert.False(rebuild.Enabled);
+            unsent.Checked = false;
+            Assert.Equal(new[] { 5 }, Numbers(dg));
+            Run(f, 20250701, 20250630, 0);
+            Assert.Empty(Numbers(dg));
+            Assert.Equal(new[] { "0", "0" }, new[] { Get<TextBox>(f, "txtSent").Text, Get<TextBox>(f, "txtNotSent").Text });
+            Assert.False(rebuild.Enabled);
+            Run(f, 20250301, 20250331, 0);
+            Assert.Equal(new[] { 1, 2, 3, 4 }, Numbers(dg));
             main.Dispose();
         });
 

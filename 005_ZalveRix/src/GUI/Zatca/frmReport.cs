@@ -255,8 +255,8 @@ namespace ZalveRix.GUI.Zatca
         {
             if (RepRes == null) return;
             // Mono's grid moves to the list's old position when the list is replaced, which is out
-            // of range for a shorter list; starting from the first row avoids that.
-            BingSr.Position = 0;
+            // of range for a shorter or empty list; the grid is unbound while the list changes.
+            dg.DataSource = null;
 
             // Rejected-only wins over the unsent filter. The items are plain objects, so
             // properties are read by reflection; a DBNull ERRS is never treated as rejected.
