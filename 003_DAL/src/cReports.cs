@@ -30,12 +30,12 @@ namespace DAL
 
         /// <summary>
         /// The price at which the item was last sold (posted operations 3 and 7) to the customer,
-        /// or when CustomerID is 0 to the account, for a package of QtyCnt base units. 0 when it
-        /// was never sold to them.
+        /// or when CustomerID is 0 to the account on the invoice's credit side, for a package of
+        /// QtyCnt base units. 0 when it was never sold to them.
         /// </summary>
         public decimal getLastSalesPrice(int CustomerID, int Account_ID, string ItemCode, decimal QtyCnt)
         {
-            DataTable dt = helper.executeQuery("select top (1) d.Item_Price, d.Unit_Qty from TransactionsDetailsTable d join TransactionsTable h on h.Transaction_ID = d.Transaction_ID where d.Item_Code = @ItemCode and d.Operation_ID in (3, 7) and h.IsPosted = 1 and ((@CustomerID > 0 and h.Customer_ID = @CustomerID) or (@CustomerID = 0 and h.Dt_Account_ID = @Account_ID)) order by h.Transaction_Dates desc, d.ID desc",
+            DataTable dt = helper.executeQuery("select top (1) d.Item_Price, d.Unit_Qty from TransactionsDetailsTable d join TransactionsTable h on h.Transaction_ID = d.Transaction_ID where d.Item_Code = @ItemCode and d.Operation_ID in (3, 7) and h.IsPosted = 1 and ((@CustomerID > 0 and h.Customer_ID = @CustomerID) or (@CustomerID = 0 and h.Cr_Account_ID = @Account_ID)) order by h.Transaction_Dates desc, d.ID desc",
                 new SqlParameter("@ItemCode", (ItemCode ?? "").Trim()), new SqlParameter("@CustomerID", CustomerID), new SqlParameter("@Account_ID", Account_ID));
             if (dt.Rows.Count == 0)
                 return 0;

@@ -68,7 +68,7 @@ namespace Tests.Dal
             Ln(Hd(1, 102, 20260301), 1, i1, "I-1", 1, 72, 12, 2);
             Ln(Hd(1, 103, 20260401, posted: false), 1, i1, "I-1", 1, 120, 12, 2);
             Ln(Hd(3, 104, 20260302, customer: 9), 3, i1, "I-1", 5, 10, 1, 2);
-            Ln(Hd(7, 105, 20260303, dt: 55), 7, i1, "I-1", 1, 24, 12, 3);
+            Ln(Hd(7, 105, 20260303, cr: 55), 7, i1, "I-1", 1, 24, 12, 3);   // a credit sale: the customer's account on the credit side
 
             var dal = new DAL.Item();
             DataTable vat = dal.GetItemVATProfileDetails(new[] { i1, i2, i1 });
