@@ -4,6 +4,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Xunit;
 using ZalveRix.GUI;
@@ -27,6 +28,27 @@ namespace Tests.Screens
                 $"VALUES ({op}, {no}, {Today}, {Today / 10000}, N'حركة {no}', {amount}, {vat}, {amount - vat}, 0, 'R{no}', '300000000000003', N'طرف {no}', 1, 1); SELECT CAST(SCOPE_IDENTITY() AS int)"));
             foreach (var l in lines)
                 new DAL.TransactionsDT().Save(new Entity.TransactionDT { Transaction_ID = id, Operation_ID = op, Item_qty = 1, Item_Price = l.price, VAT = l.vat, VATProfileID = l.profile });
+        }
+
+        /// <summary>The text (pdftotext -raw) of the PDF that the PDF printer writes to ~/PDF after since.</summary>
+        static string PrintedText(DateTime since)
+        {
+            string dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "PDF");
+            for (var end = DateTime.Now.AddMinutes(1); DateTime.Now < end; System.Threading.Thread.Sleep(500))
+            {
+                var pdf = Directory.Exists(dir) ? new DirectoryInfo(dir).GetFiles("*.pdf").Where(x => x.LastWriteTime >= since).OrderBy(x => x.LastWriteTime).LastOrDefault() : null;
+                if (pdf == null || (DateTime.Now - pdf.LastWriteTime).TotalSeconds < 1)
+                    continue;
+                var psi = new System.Diagnostics.ProcessStartInfo("pdftotext", "-q -raw \"" + pdf.FullName + "\" -") { UseShellExecute = false, RedirectStandardOutput = true, StandardOutputEncoding = System.Text.Encoding.UTF8 };
+                using (var p = System.Diagnostics.Process.Start(psi))
+                {
+                    string text = p.StandardOutput.ReadToEnd();
+                    p.WaitForExit();
+                    File.Delete(pdf.FullName);
+                    return text;
+                }
+            }
+            throw new TimeoutException("no PDF in " + dir);
         }
 
         static object Field(Form f, string name) => typeof(rptParent).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f);
@@ -67,9 +89,30 @@ namespace Tests.Screens
 
                 // Print and export get the report's title, period and three summary lines.
                 string printed = null;
-                Modal(() => Click(f, "btnPrint"), d => { if (d is PrintPreviewDialog p) printed = p.Document.DocumentName; d.Close(); });
+                DateTime since = DateTime.Now.AddSeconds(-1);
+                // The preview's print button: Document.Print() to the printer (the preview may have set its own print controller).
+                Modal(() => Click(f, "btnPrint"), d =>
+                {
+                    if (d is PrintPreviewDialog p)
+                    {
+                        printed = p.Document.DocumentName;
+                        p.Document.PrintController = new System.Drawing.Printing.StandardPrintController();
+                        p.Document.Print();
+                    }
+                    d.Close();
+                });
                 Assert.Equal("تقرير العمليات الضريبية", printed);
                 string day = DateTime.Today.ToString("yyyy/MM/dd");
+
+                // The page the PDF printer made holds every text whole: title, period, dates, VAT numbers, summary lines, page number.
+                string text = Regex.Replace(PrintedText(since), @"[\s\u200e\u200f\u202a-\u202e]", "");
+                Assert.Contains("تقرير", text);
+                Assert.Contains(day + "-" + day, text);
+                Assert.Equal(3, Regex.Matches(text, DateTime.Today.ToString("yyyy-MM-dd")).Count);
+                Assert.Equal(3, Regex.Matches(text, "300000000000003").Count);
+                Assert.Contains($"|{0m:n}%:0", text);       // purchases' zero-rated, then sales' zero-rated, then the VAT due and the page number
+                Assert.Contains($"|{40m:n}%:0", text);
+                Assert.Matches(Regex.Escape($"{21m:n}:") + @"\D*1\D*$", text);
                 Assert.Equal("الفترة " + day + " - " + day, Field(f, "ReportPeriod"));
                 Assert.Equal(new[] { $"مشتريات خاضعة للضريبة: {100m:n} | خاضعة 0%: {0m:n} | معفاة: {0m:n} | تحتاج مراجعة: {0m:n}",
                                      $"مبيعات خاضعة للضريبة: {100m:n} | خاضعة 0%: {40m:n} | معفاة: {0m:n} | تحتاج مراجعة: {100m:n}",

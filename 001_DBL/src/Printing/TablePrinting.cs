@@ -73,7 +73,14 @@ namespace DBL.Printing
         private void PrintPage(object sender, PrintPageEventArgs e)
         {
             Graphics g = e.Graphics;
-            Rectangle m = e.MarginBounds;
+            RectangleF m = e.MarginBounds;
+            // Mono's printers draw text in points whatever the page unit, so a printed page is laid
+            // out in points (the margins are in hundredths of an inch); the preview needs no change.
+            if (!Document.PrintController.IsPreview)
+            {
+                g.PageUnit = GraphicsUnit.Point;
+                m = new RectangleF(m.X * 0.72f, m.Y * 0.72f, m.Width * 0.72f, m.Height * 0.72f);
+            }
             bool rtl = grid.RightToLeft == RightToLeft.Yes;
             page++;
             float y = m.Top;
@@ -120,7 +127,7 @@ namespace DBL.Printing
                     RectangleF r = new RectangleF(lefts[i], y, widths[i], rowH);
                     g.FillRectangle(Brushes.Gainsboro, r);
                     g.DrawRectangle(Pens.Gray, r.X, r.Y, r.Width, r.Height);
-                    g.DrawString(columns[i].HeaderText, headFont, Brushes.Black, Inset(r), cell);
+                    DrawCell(g, columns[i].HeaderText, headFont, Inset(r), cell);
                 }
                 y += rowH;
                 while (nextRow < rows.Count && y + rowH <= bottom)
@@ -130,7 +137,7 @@ namespace DBL.Printing
                     {
                         RectangleF r = new RectangleF(lefts[i], y, widths[i], rowH);
                         g.DrawRectangle(Pens.Gray, r.X, r.Y, r.Width, r.Height);
-                        g.DrawString(CellText(row, columns[i]), cellFont, Brushes.Black, Inset(r), cell);
+                        DrawCell(g, CellText(row, columns[i]), cellFont, Inset(r), cell);
                     }
                     y += rowH;
                 }
@@ -164,6 +171,19 @@ namespace DBL.Printing
         private static RectangleF Inset(RectangleF r)
         {
             return new RectangleF(r.X + 3, r.Y, Math.Max(0, r.Width - 6), r.Height);
+        }
+
+        /// <summary>Draws the text in the cell, in a smaller font where it is wider than the cell.</summary>
+        private static void DrawCell(Graphics g, string text, Font font, RectangleF r, StringFormat format)
+        {
+            float w = g.MeasureString(text, font, PointF.Empty, format).Width;
+            if (w <= r.Width || r.Width <= 0)
+            {
+                g.DrawString(text, font, Brushes.Black, r, format);
+                return;
+            }
+            using (Font small = new Font(font.FontFamily, font.Size * r.Width / w, font.Style))
+                g.DrawString(text, small, Brushes.Black, r, format);
         }
 
         private static string CellText(DataGridViewRow row, DataGridViewColumn col)
