@@ -79,13 +79,15 @@ namespace DBL
                 // Fetched items are matched to lines by trimmed item code, not by id.
                 tmpitm = Lst.Find(x => x.ItemCode.Trim() == l.Item_Code.Trim());
                 PROMO.getPromo(tmpitm);
+                // Lines of the same item share one fetched item, so VAT comes off a copy of its price.
+                decimal minPrice = tmpitm.MinPrice;
 
                 if (VAT.VATOBJ.ISVAT && tmpitm.ISVAT && AppSetting.SalesPriceIncVAT)
                 {
-                    tmpitm.MinPrice = VAT.getPriceBeforeVAT(tmpitm.MinPrice);
+                    minPrice = VAT.getPriceBeforeVAT(tmpitm.MinPrice);
                 }
 
-                ret = ret + (tmpitm.MinPrice * l.Item_qty);
+                ret = ret + (minPrice * l.Item_qty);
             }
             return ret;
         }

@@ -58,7 +58,7 @@ namespace ZalveRix
 
             Application.Run(new frmMain());
             sync.Cancel();
-            // The reporting loop never exits and sleeps on a pool thread, which Mono waits for.
+            // The reporting loop never exits, and a pass may be running on a pool thread, which Mono waits for.
             Environment.Exit(0);
         }
     }

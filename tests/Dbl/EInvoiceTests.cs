@@ -121,16 +121,33 @@ namespace Tests.Dbl
             Assert.Equal(('W', "invalid-signing-certificate"), (w.MType, w.code));
             Assert.Equal(3, reporter.Run().Result);                             // nothing new: the count stays
 
-            // The loop of one machine reports at once, then waits its interval (10 hours here).
+            // The loop of one machine, started on a window's thread, reports at once, then waits its interval
+            // (10 hours here) without holding that thread: the step it posted back returns.
             e.Create(Hd(305), Lines(), null, null);
             var loop = new Reporter(cert, "1");
-            System.Threading.Tasks.Task.Run(() => loop.Run(600));
-            for (int i = 0; i < 100 && loop.InvCount == 0; i++) System.Threading.Thread.Sleep(100);
+            var window = new Steps();
+            System.Threading.SynchronizationContext.SetSynchronizationContext(window);
+            try { loop.Run(600); }
+            finally { System.Threading.SynchronizationContext.SetSynchronizationContext(null); }
+            for (int i = 0; i < 100 && window.Returned == 0; i++) System.Threading.Thread.Sleep(100);
+            Assert.Equal(1, window.Returned);
             Assert.Equal(1, loop.InvCount);
             Assert.True(dal.getEInvoice(2025, 3, 20250310, 1, 305).STATUS);
         }
 
-        /// <summary>Tobacco lines count twice in the header totals; a reservation maps to an invoice of operation 7.</summary>
+        /// <summary>A window thread's context: runs each posted step and counts the steps that gave the thread back.</summary>
+        sealed class Steps : System.Threading.SynchronizationContext
+        {
+            public int Returned;
+
+            public override void Post(System.Threading.SendOrPostCallback d, object state)
+            {
+                d(state);
+                System.Threading.Interlocked.Increment(ref Returned);
+            }
+        }
+
+        /// <summary>Tobacco lines count once in the header totals, as other lines; a reservation maps to an invoice of operation 7.</summary>
         [Fact]
         public void ReCalTotalsAndReservations()
         {
@@ -138,7 +155,7 @@ namespace Tests.Dbl
             var hd = new TransactionsHD { DISCTYPE = '%', Transaction_Total = 300, Transaction_Discount = 10 };
             var head = new ZATCA.Zalverix.Entity.Shared.TrHD();
             e.ReCalTotals(hd, new List<TransactionDT> { new TransactionDT { Item_Price = 100, Item_qty = 1 }, new TransactionDT { Item_Price = 100, Item_qty = 2, TAX1 = 100 } }, head);
-            Assert.Equal((500m, 50m), (head.TOTAL, head.DISAMT));
+            Assert.Equal((300m, 30m), (head.TOTAL, head.DISAMT));
 
             var r = new Entity.Reservations.cReservationsHD { Reservation_No = 9, Reservation_Date = new DateTime(2025, 3, 10, 18, 5, 0), Reservation_Total = 200,
                 Reservation_Discount = 10, DISC_TYPE = '%', VATLIN = 27, Cash_Amount = 207, Card_Amount = 0 };

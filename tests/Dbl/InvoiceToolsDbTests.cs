@@ -52,6 +52,9 @@ namespace Tests.Dbl
             var lines = new List<TransactionDT> { new TransactionDT { Item_ID = a, Item_Code = "M1 ", Item_qty = 2 }, new TransactionDT { Item_ID = b, Item_Code = "M2", Item_qty = 1 } };
             Assert.True(AppSetting.SalesPriceIncVAT);
             Assert.Equal(250m, decimal.Round(t.getMinItemsPrice(lines), 6));
+            // The same item on a second line: VAT comes off its minimum price once for that line too.
+            lines.Add(new TransactionDT { Item_ID = a, Item_Code = "M1", Item_qty = 1 });
+            Assert.Equal(350m, decimal.Round(t.getMinItemsPrice(lines), 6));
 
             // Zero-VAT lines of standard-rated items: the line's own category wins over the item's profile.
             Exec(db, $"INSERT INTO ItemVATProfilesTable (ItemID, VATProfileID) VALUES ({a}, 1), ({b}, 2)");

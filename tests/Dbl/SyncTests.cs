@@ -56,6 +56,46 @@ namespace Tests.Dbl
             Assert.Equal(held, MaxUpdate());
         }
 
+        /// <summary>A service whose MaxUpdate answer is no number: the loop skips the pass and asks again, and ends when cancelled.</summary>
+        [Fact]
+        public void AnswerThatIsNoNumberIsAskedAgain()
+        {
+            var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            free.Start();
+            string url = "http://127.0.0.1:" + ((System.Net.IPEndPoint)free.LocalEndpoint).Port + "/";
+            free.Stop();
+            var http = new System.Net.HttpListener();
+            http.Prefixes.Add(url);
+            http.Start();
+            int asked = 0;
+            new Thread(() =>
+            {
+                try
+                {
+                    for (;;)
+                    {
+                        var c = http.GetContext();
+                        Interlocked.Increment(ref asked);
+                        byte[] body = System.Text.Encoding.UTF8.GetBytes("not a number");
+                        c.Response.OutputStream.Write(body, 0, body.Length);
+                        c.Response.Close();
+                    }
+                }
+                catch (Exception) { }
+            }) { IsBackground = true }.Start();
+            try
+            {
+                Settings(("syncsrv", "true"), ("apiurl", url), ("appid", Id), ("seckey", Key), ("synctm", "0"));
+                var run = new Run();
+                Assert.True(Until(() => asked >= 3 || run.Ended(0)));
+                Assert.Null(run.Error);
+                run.Cts.Cancel();
+                Assert.True(run.Ended(20000));
+                Assert.Null(run.Error);
+            }
+            finally { http.Close(); }
+        }
+
         /// <summary>Writes the settings rows and loads them, as a start does.</summary>
         void Settings(params (string Name, string Value)[] rows)
         {

@@ -35,10 +35,10 @@ namespace DBL.WebReport
                             //=====================
                             DAL.RepDBSync rpDAL = new DAL.RepDBSync();
 
-                            // The response body must be an integer. It is passed to SyncReport,
-                            // and any other text makes int.Parse throw.
-                            int MaxDat = int.Parse(result);
-                            var lstrep = rpDAL.SyncReport(AppSetting.appid, MaxDat);
+                            // The response body must be an integer. It is passed to SyncReport;
+                            // any other text skips this pass, and the next one asks again.
+                            int MaxDat;
+                            var lstrep = int.TryParse(result, out MaxDat) ? rpDAL.SyncReport(AppSetting.appid, MaxDat) : null;
                             if (lstrep != null && lstrep.Count > 0)
                             {
                                 // The post result is not checked, so the next pass asks the server

@@ -438,10 +438,10 @@ namespace DBL.ZATCA
                 else
                 {
                     TotalWithVAT = TotalWithVAT + (x.Item_Price * x.Item_qty);
-                    DiscWithVAT = DiscWithVAT + (x.Item_Price * _Ratio * x.Item_qty * 2);
+                    DiscWithVAT = DiscWithVAT + (x.Item_Price * _Ratio * x.Item_qty);
                 }
             }
-            EInvHD.TOTAL = TotalWithoutVAT + (TotalWithVAT * 2);
+            EInvHD.TOTAL = TotalWithoutVAT + TotalWithVAT;
             EInvHD.DISAMT = DiscWithoutVAT + DiscWithVAT; // To EInvoice
         }
 

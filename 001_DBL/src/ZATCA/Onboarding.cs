@@ -316,7 +316,7 @@ namespace DBL.ZATCA
                 dt = dDAL.getTransactionDetails(inv.Transaction_ID);
                 // A char field left at its default of 0 is treated as type 'S'.
                 if (inv.InvType == 0) inv.InvType = 'S'; 
-                Entity.Zatca.EInvoice last_req = _EInvDAL.getPreviceInvoice(inv.issyear, 0, MCNO, inv.ToString());
+                Entity.Zatca.EInvoice last_req = _EInvDAL.getPreviceInvoice(inv.issyear, 0, MCNO, inv.Operation_ID.ToString());
                 lstinv.Add(_zInv.SignInvoice(inv, dt, last_req, new Entity.Zatca.ZatcaCert()));
                
             }

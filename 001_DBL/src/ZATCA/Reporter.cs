@@ -76,7 +76,7 @@ namespace DBL.ZATCA
         }
         /// <summary>
         /// Interval is in minutes. For example, 5 gives 300000 ms. The loop never exits, and
-        /// Thread.Sleep holds the thread between passes.
+        /// between passes it waits without holding a thread.
         /// </summary>
         public async Task Run(int Interval)
         {
@@ -87,7 +87,7 @@ namespace DBL.ZATCA
                 {
                     InvCount = InvCount + Report(EDAL.ListVATINVOICE(MCNO, '0'));
                 }               
-               System.Threading.Thread.Sleep(Interval * 60000);
+               await Task.Delay(Interval * 60000);
                 
             }
         }
