@@ -492,6 +492,8 @@ namespace ZATCA.Zalverix.DBL
             string typ = "ZATCA-Code-Signing";
             if (cCookies.Is_Simulation())
                 typ = "PREZATCA-Code-Signing";
+            if (cCookies.ZatcaAPI == 0)
+                typ = "TSTZATCA-Code-Signing";
 
 
             Chilkat.Xml aXml = new Chilkat.Xml();
@@ -585,8 +587,10 @@ namespace ZATCA.Zalverix.DBL
                 pp.PRIC = Math.Round(pp.PRIC, cCookies.rounding);
                 decimal DISAMTP;
                 DISAMTP = 0;
-                DISAMTP = (pp.PRIC * pp.ITMQTY / hd.TOTAL) * hd.DISAMT;
-                DISAMTP /= pp.ITMQTY;
+                if (hd.TOTAL != 0)
+                    DISAMTP = (pp.PRIC * pp.ITMQTY / hd.TOTAL) * hd.DISAMT;
+                if (pp.ITMQTY != 0)
+                    DISAMTP /= pp.ITMQTY;
                 if (pp.VAT > 0)
                     VATAMT += ((pp.PRIC - DISAMTP) * pp.ITMQTY);
                 LINESTOTAL += ((pp.PRIC - DISAMTP) * pp.ITMQTY);

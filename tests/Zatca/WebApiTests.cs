@@ -128,7 +128,7 @@ namespace Tests.Zatca
             Assert.Same(WebAPI.Msg, msg);
             Assert.Empty(msg.validationResults.errorMessages);
             Assert.Equal(onBoarding ? new[] { "invalid-signing-certificate" } : new string[0], Codes(msg.validationResults.warningMessages));
-            Assert.True(File.Exists(Path.Combine(app, onBoarding ? "ONBOARDING" : "EINV", "7315.xml")));
+            Assert.True(File.Exists(Path.Combine(app, onBoarding ? "ONBOARDING" : "EINV", "7-3-1-15.xml")));
         }
 
         [Fact]

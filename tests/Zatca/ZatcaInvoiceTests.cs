@@ -89,7 +89,7 @@ namespace Tests.Zatca
 
             Invoice ee = ubl.CreateEInvoice(7, movement, 1, 15, PIH, 2, type, record);
 
-            string path = Path.Combine(app, "EINV", "7" + movement + "15.xml");
+            string path = Path.Combine(app, "EINV", "7-" + movement + "-1-15.xml");
             var doc = Load(File.ReadAllBytes(path), out var ns);
             Assert.Equal("urn:oasis:names:specification:ubl:schema:xsd:Invoice-2", doc.DocumentElement.NamespaceURI);
             var expected = "UBLExtensions ProfileID ID UUID IssueDate IssueTime InvoiceTypeCode"
@@ -169,6 +169,12 @@ namespace Tests.Zatca
             Assert.Equal(issued, new X509CertificateParser().ReadCertificate(Encoding.ASCII.GetBytes(loaded.ExportCertPem())));
             var key = EcKey(new PemReader(new StringReader(loaded.GetPrivateKeyPem())).ReadObject());
             Assert.Equal(d, key.D);
+
+            // The developer portal (environment 0) asks for its own template.
+            cCookies.ZatcaAPI = 0;
+            var dev = ReadCsr(new ZATCA.Zalverix.DBL.CSR().Create("PC-7", "Riyadh Branch", "EGS1", "Jeddah", "300000000000003", "شركة الاختبار", 1).csr);
+            ext = X509Extensions.GetInstance(Asn1Set.GetInstance(AttributePkcs.GetInstance(dev.GetCertificationRequestInfo().Attributes[0]).AttrValues)[0]);
+            Assert.Equal("TSTZATCA-Code-Signing", ExtensionText(ext.GetExtension(new DerObjectIdentifier("1.3.6.1.4.1.311.20.2"))));
         }
 
         [Fact]
@@ -176,14 +182,22 @@ namespace Tests.Zatca
         {
             var ubl = Ubl(3, 'S');
             var ee = ubl.CreateEInvoice(7, 3, 1, 15, PIH, 2, 'S', new ZATCA.Zalverix.Entity.CSR());
-            var file = new XInvoiceTool(Path.Combine(app, "EINV", "7315.xml"));
+            var file = new XInvoiceTool(Path.Combine(app, "EINV", "7-3-1-15.xml"));
             var none = new XInvoiceTool("");
             Assert.Equal(new[] { ubl.hd.UUID, ee.invoiceHash, ee.QR, ee.invoice },
                          new[] { file.getUUID(), file.getInvoiceHash(), file.getQR(), file.getBase64() });
             Assert.Equal(ee.invoiceHash, none.getInvoiceHash(ee.invoice));
             Assert.Equal(ee.QR, none.getQR(ee.invoice));
             Assert.Contains("شركة الاختبار المحدودة", Base64.EncodeFrom64(ee.invoice));
+            Assert.Contains("<cbc:RegistrationName>شركة الاختبار المحدودة</cbc:RegistrationName>", file.getXML());
             Assert.Equal("", none.getQR(Base64.EncodeTo64("<Invoice/>")));
+
+            // Numbers that run together alike (movement 3, invoice 115; movement 31, invoice 15) keep a file each.
+            var a = Ubl(3, 'S');
+            a.hd.INVNO = 115;
+            var b = Ubl(31, 'S');
+            var uuids = new[] { ee.uuid, a.CreateEInvoice(7, 3, 1, 115, PIH, 3, 'S', new ZATCA.Zalverix.Entity.CSR()).uuid, b.CreateEInvoice(7, 31, 1, 15, PIH, 4, 'S', new ZATCA.Zalverix.Entity.CSR()).uuid };
+            Assert.Equal(uuids.OrderBy(u => u), Directory.GetFiles(Path.Combine(app, "EINV")).Select(f => new XInvoiceTool(f).getUUID()).OrderBy(u => u));
         }
 
         // ---- helpers: an independent reading of the files ----

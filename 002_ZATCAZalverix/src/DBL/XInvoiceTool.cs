@@ -73,9 +73,8 @@ namespace ZATCA.Zalverix.DBL
             {
                 byte[] byteData = new byte[f.Length];
                 int count = f.Read(byteData, 0, (int)f.Length);
-                // On .NET Framework, Encoding.Default is the machine's ANSI code page, so
-                // non-ASCII text depends on system locale.
-                Content = System.Text.Encoding.Default.GetString(byteData);
+                // The invoice files are written in UTF-8, whatever the machine's code page.
+                Content = System.Text.Encoding.UTF8.GetString(byteData);
             }
             return Content;
         }

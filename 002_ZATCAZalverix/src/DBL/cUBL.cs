@@ -52,12 +52,12 @@ namespace ZATCA.Zalverix.DBL
         {
            
             string path = "";
-            // The file name joins the three numbers without separators, e.g. ISSYEAR 7, MOVMNT 3,
-            // INVNO 15 gives "7315.xml".
+            // The file name joins year, movement, book and number with dashes, e.g. ISSYEAR 7,
+            // MOVMNT 3, BOOKNO 1, INVNO 15 gives "7-3-1-15.xml", so no two invoices share a name.
             if(!OnBoarding)
-            path = cCookies.AppPath + @"\EINV\" + $"{ISSYEAR}{MOVMNT}{INVNO}" + ".xml";
+            path = cCookies.AppPath + @"\EINV\" + $"{ISSYEAR}-{MOVMNT}-{BOOKNO}-{INVNO}" + ".xml";
             else
-                path = cCookies.AppPath + @"\ONBOARDING\" + $"{ISSYEAR}{MOVMNT}{INVNO}" + ".xml";
+                path = cCookies.AppPath + @"\ONBOARDING\" + $"{ISSYEAR}-{MOVMNT}-{BOOKNO}-{INVNO}" + ".xml";
 
             Create(hd, dt, PIH, ICV, INVTYPE).Save(path);
             // The issue time is rewritten after saving and before SignXML, because editing the
@@ -101,7 +101,7 @@ namespace ZATCA.Zalverix.DBL
         {
 
             string path = "";
-            path = cCookies.AppPath + @"\EINV\" + $"{ISSYEAR}{MOVMNT}{INVNO}" + ".xml";
+            path = cCookies.AppPath + @"\EINV\" + $"{ISSYEAR}-{MOVMNT}-{BOOKNO}-{INVNO}" + ".xml";
             Create(hd, dt, PIH, ICV, INVTYPE).Save(path);
             SetKsaIssueTime(path, hd.TIM);
             Invoice ee = new Invoice();
