@@ -87,7 +87,7 @@ CREATE TABLE TransactionsDetailsTable (
     INVLN int NOT NULL DEFAULT 0,
     Item_ID int NOT NULL DEFAULT 0,
     Item_Code nvarchar(50) NULL,
-    Unit_Qty int NOT NULL DEFAULT 1,                -- units per package: read back with Int32.Parse
+    Unit_Qty decimal(18,4) NOT NULL DEFAULT 1,      -- units per package
     Item_qty decimal(18,4) NOT NULL,
     Item_Price decimal(18,4) NOT NULL,
     Item_Cost decimal(18,4) NOT NULL DEFAULT 0,

@@ -46,7 +46,7 @@ namespace DAL
                 new SqlParameter("@ItemID", ItemID));
             if (dt.Rows.Count == 0)
                 return 0;
-            int unitQty = cRow.Int(dt.Rows[0], "Unit_Qty");
+            decimal unitQty = cRow.Dec(dt.Rows[0], "Unit_Qty");
             return cRow.Dec(dt.Rows[0], "Item_Price") / (unitQty > 0 ? unitQty : 1);
         }
 

@@ -196,9 +196,8 @@ namespace DAL
                 // There is no NULL guard here, so a NULL quantity makes Decimal.Parse throw and
                 // aborts the whole list.
                 obj.Item_qty = Decimal.Parse(dt.Rows[i]["Item_qty"].ToString());
-                // Unit_Qty is parsed as a whole number, so a stored value such as 2.5 throws.
-                // getObject reads the same column as a decimal.
-                obj.Unit_Qty = Int32.Parse(dt.Rows[i]["Unit_Qty"].ToString());
+                // Unit_Qty is a decimal, as getObject reads it, so a stored value such as 2.5 loads.
+                obj.Unit_Qty = Decimal.Parse(dt.Rows[i]["Unit_Qty"].ToString());
 
                 if(dt.Rows[i]["isSent"]?.ToString() != "")
                     obj.isSent = Int32.Parse(dt.Rows[i]["isSent"].ToString());
@@ -280,7 +279,7 @@ namespace DAL
                 else
                     obj.Item_Total = Decimal.Zero;
                 obj.Item_qty = Decimal.Parse(dt.Rows[i]["Item_qty"].ToString());
-                obj.Unit_Qty = Int32.Parse(dt.Rows[i]["Unit_Qty"].ToString());
+                obj.Unit_Qty = Decimal.Parse(dt.Rows[i]["Unit_Qty"].ToString());
                 if(dt.Rows[i]["isSent"]?.ToString() != "")
                     obj.isSent = Int32.Parse(dt.Rows[i]["isSent"].ToString());
                 else

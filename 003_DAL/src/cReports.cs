@@ -39,7 +39,7 @@ namespace DAL
                 new SqlParameter("@ItemCode", (ItemCode ?? "").Trim()), new SqlParameter("@CustomerID", CustomerID), new SqlParameter("@Account_ID", Account_ID));
             if (dt.Rows.Count == 0)
                 return 0;
-            int unitQty = cRow.Int(dt.Rows[0], "Unit_Qty");
+            decimal unitQty = cRow.Dec(dt.Rows[0], "Unit_Qty");
             return cRow.Dec(dt.Rows[0], "Item_Price") / (unitQty > 0 ? unitQty : 1) * QtyCnt;
         }
     }

@@ -22,6 +22,7 @@ namespace Tests.Dal
         {
             var dal = new DAL.TransactionsDT();
             TransactionDT a = Line(41, 1), b = Line(41, 2);
+            b.Unit_Qty = 2.5m;
             int id = dal.Save(a);
             Assert.True(id > 0);
             a.ID = id;
@@ -48,8 +49,9 @@ namespace Tests.Dal
             Assert.Equal(6m, full[0].Unit_Qty);
             Assert.Equal(37.5m, full[0].Item_Total);
             Assert.Equal((12.5m - 1) * 15 / 100, full[0].VATAMT);
+            Assert.Equal(2.5m, full[1].Unit_Qty);
 
-            Assert.Equal(2, dal.NotSentList().Count(x => x.Transaction_ID == 41));
+            Assert.Equal(new[] { 6m, 2.5m }, dal.NotSentList().Where(x => x.Transaction_ID == 41).OrderBy(x => x.INVLN).Select(x => x.Unit_Qty));
             a.isSent = 1;
             dal.MarkAsSent(a);
             Assert.Equal(new[] { b.ID }, dal.NotSentList().Where(x => x.Transaction_ID == 41).Select(x => x.ID));

@@ -33,6 +33,8 @@ namespace Tests.Dal
             int sale = Header(3, 1), ret = Header(4, 2);
             Line(sale, 3, 100, 15, 1);
             Line(sale, 3, 40, 0, 2);
+            Line(sale, 3, 30, 0, 3);       // exempt
+            Line(sale, 3, 20, 5, 1);       // standard profile at another rate: to review
             Line(ret, 4, 100, 15, 1);
 
             var rows = new DAL.Reports.VAT().getVATTransaction(20250301, 20250331, "3,4");
@@ -42,8 +44,8 @@ namespace Tests.Dal
             Assert.Equal(100m, P(s, "VATAMT"));
             Assert.Equal(40m, P(s, "ZEROAMT"));
             Assert.Equal(40m, P(s, "NOTVATAMT"));
-            Assert.Equal(0m, P(s, "EXEMPTAMT") );
-            Assert.Equal(0m, P(s, "VATREVIEWAMT"));
+            Assert.Equal(30m, P(s, "EXEMPTAMT"));
+            Assert.Equal(20m, P(s, "VATREVIEWAMT"));
             Assert.Equal(0m, P(s, "OUTSCOPEAMT"));
             Assert.Equal(15m, P(s, "VATLIN"));
             Assert.Equal(115m, P(s, "Transaction_Amount"));

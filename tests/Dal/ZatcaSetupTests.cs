@@ -51,12 +51,14 @@ namespace Tests.Dal
             var dal = new DAL.ZATCA.ZatacMessages();
             dal.Save(new ZatacMessages { ISSYEAR = 2025, ISSDAT = 20250310, MCNO = 1, MOVMNT = 3, INVNO = 77, category = "KSA", code = "BR-KSA-01", message = "خطأ", MType = 'E' });
             dal.Save(new ZatacMessages { ISSYEAR = 2025, ISSDAT = 20250310, MCNO = 1, MOVMNT = 3, INVNO = 77, message = null, MType = 'W' });
-            var list = dal.List(20250310, 3, 77).OrderBy(x => x.MType).ToList();
+            dal.Save(new ZatacMessages { ISSYEAR = 2025, ISSDAT = 20250310, MCNO = 2, MOVMNT = 3, INVNO = 77, code = "BR-KSA-02", MType = 'E' });   // machine 2's invoice 77
+            var list = dal.List(20250310, 3, 77, 2025, 1).OrderBy(x => x.MType).ToList();
             Assert.Equal(new[] { 'E', 'W' }, list.Select(x => x.MType));
             Assert.Equal("BR-KSA-01", list[0].code);
             Assert.Equal("خطأ", list[0].message);
             Assert.Equal("", list[1].message);
-            Assert.Empty(dal.List(20250310, 3, 78));
+            Assert.Empty(dal.List(20250310, 3, 78, 2025, 1));
+            Assert.Equal("BR-KSA-02", Assert.Single(dal.List(20250310, 3, 77, 2025, 2)).code);
         }
     }
 }

@@ -91,7 +91,7 @@ namespace Tests.Dbl
             var refused = e.Clearance(s, e.Create(s, Lines(), null, null)).Result;
             Assert.False(refused.CLEARED);
             Assert.Contains("must be sent to reporting", refused.ErrMsg);
-            var msgs = new DAL.ZATCA.ZatacMessages().List(20250310, 3, 202);
+            var msgs = new DAL.ZATCA.ZatacMessages().List(20250310, 3, 202, 2025, 3);
             Assert.Equal("invalid-invoice-type", Assert.Single(msgs).code);
             Assert.Equal('E', msgs[0].MType);
             Assert.False(new DAL.ZATCA.EInvoice().getEInvoice(2025, 3, 20250310, 3, 202).STATUS);   // sent, with an error
@@ -117,7 +117,7 @@ namespace Tests.Dbl
             var dal = new DAL.ZATCA.EInvoice();
             Assert.Empty(dal.ListVATINVOICE("1", '0'));
             Assert.True(dal.getEInvoice(2025, 3, 20250310, 1, 301).STATUS && dal.getEInvoice(2025, 4, 20250310, 1, 302).STATUS);
-            var w = Assert.Single(new DAL.ZATCA.ZatacMessages().List(20250310, 3, 303));
+            var w = Assert.Single(new DAL.ZATCA.ZatacMessages().List(20250310, 3, 303, 2025, 1));
             Assert.Equal(('W', "invalid-signing-certificate"), (w.MType, w.code));
             Assert.Equal(3, reporter.Run().Result);                             // nothing new: the count stays
 

@@ -181,7 +181,7 @@ namespace Tests.Screens
             Sql(db, "DELETE FROM TransactionsTable WHERE Transaction_ID = @p0", lost);
             Sql(db, "INSERT INTO ZatacMessages (ISSYEAR, ISSDAT, MCNO, MOVMNT, INVNO, category, code, message, MType) VALUES " +
                     "(2025, 20250410, 1, 3, 11, 'KSA', 'BR-KSA-37', N'رقم المبنى', 'E'), (2025, 20250410, 1, 3, 11, 'KSA', 'BR-KSA-F-06', N'الحقول', 'W'), " +
-                    "(2025, 20250411, 1, 3, 12, 'KSA', 'BR-KSA-40', N'غيرها', 'E')");
+                    "(2025, 20250411, 1, 3, 12, 'KSA', 'BR-KSA-40', N'غيرها', 'E'), (2025, 20250410, 2, 3, 11, 'KSA', 'BR-KSA-41', N'آلة أخرى', 'E')");
 
             var f = OpenReport(db, out var main);
             var dg = Run(f, 20250401, 20250430, 0);

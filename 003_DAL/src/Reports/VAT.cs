@@ -128,6 +128,10 @@ LEFT JOIN dbo.ItemVATProfilesTable ip ON ip.ItemID = d.Item_ID
 LEFT JOIN dbo.VATProfilesTable pc ON pc.VATProfileID = ip.VATProfileID
 WHERE d.Transaction_ID IN (SELECT t.Transaction_ID FROM dbo.TransactionsTable t
     WHERE t.Transaction_Dates BETWEEN {0} AND {1} AND t.Operation_ID IN ({2}) AND t.IsPosted = 'true')", FDate, TDate, operationList));
+            // A failed line query fails the report as the header query does, rather than showing
+            // header VAT with empty categories.
+            if (lines == null || !lines.Columns.Contains("Transaction_ID"))
+                throw new InvalidOperationException("تعذر تحميل بيانات تقرير الضريبة. " + helper.LastError);
             // Five gross buckets per transaction: [0] standard, [1] zero-rated, [2] exempt, [3]
             // unmatched, [4] outside scope.
             Dictionary<int, decimal[]> lineDetails = new Dictionary<int, decimal[]>();

@@ -272,11 +272,11 @@ namespace DAL.ZATCA
             // its year, movement, number and machine. TRY_CONVERT yields NULL for a UIID that is
             // not a GUID or an MCNO that is not numeric, so such rows never match.
             DataTable dt = helper.executeQuery(@"IF OBJECT_ID(N'dbo.EInvoiceReissue', N'U') IS NULL
-                SELECT e.MOVMNT,o.Operation_Name,e.INVNO,e.ISSDAT,e.ERRS,e.WARNING,e.STATUS,e.ISSYEAR,e.UIID, CAST(0 AS bit) AS REISSUED FROM dbo.EInvoice AS e
+                SELECT e.MOVMNT,o.Operation_Name,e.INVNO,e.ISSDAT,e.ERRS,e.WARNING,e.STATUS,e.ISSYEAR,e.UIID,e.MCNO, CAST(0 AS bit) AS REISSUED FROM dbo.EInvoice AS e
                 JOIN dbo.OperationsTable AS o ON o.Operation_ID = e.MOVMNT
                 WHERE e.InvType = @type AND e.ISSDAT BETWEEN @fromDate AND @toDate;
                 ELSE
-                SELECT e.MOVMNT,o.Operation_Name,e.INVNO,e.ISSDAT,e.ERRS,e.WARNING,e.STATUS,e.ISSYEAR,e.UIID, CAST(CASE WHEN EXISTS (
+                SELECT e.MOVMNT,o.Operation_Name,e.INVNO,e.ISSDAT,e.ERRS,e.WARNING,e.STATUS,e.ISSYEAR,e.UIID,e.MCNO, CAST(CASE WHEN EXISTS (
                     SELECT 1 FROM dbo.EInvoiceReissue AS r
                     JOIN dbo.TransactionsTable AS h ON h.Transaction_ID = r.TransactionID
                     WHERE r.CompletedAtUtc IS NOT NULL AND r.OldUUID = TRY_CONVERT(uniqueidentifier, e.UIID)
@@ -304,6 +304,7 @@ namespace DAL.ZATCA
                     ISSYEAR = dr["ISSYEAR"],
                     UIID = dr["UIID"],
                     REISSUED = dr["REISSUED"],
+                    MCNO = dr["MCNO"],
                 });
 
             return lstInv;

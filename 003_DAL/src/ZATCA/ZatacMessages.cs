@@ -34,14 +34,14 @@ namespace DAL.ZATCA
             return cnt;
         }
 
-        public List<Entity.Zatca.ZatacMessages> List(int ISSDAT,int MOVMNT,int INVNO) {
+        public List<Entity.Zatca.ZatacMessages> List(int ISSDAT,int MOVMNT,int INVNO,int ISSYEAR,int MCNO) {
             List<Entity.Zatca.ZatacMessages> lstMsg = new List<Entity.Zatca.ZatacMessages>();
 
 
-            // Matches on date, movement and number but not on year or machine. The same invoice
-            // number issued on two machines on the same date returns both sets of messages.
-            string sql = string.Format("select * from ZatacMessages where  ISSDAT = {0} and MOVMNT = {1} and INVNO = {2}", ISSDAT,MOVMNT,INVNO);
-            DataTable dt = helper.executeQuery(sql);
+            // Matches on date, movement and number, and on the year and machine the messages were
+            // saved with, so the same invoice number of another machine brings none of its own.
+            string sql = string.Format("select * from ZatacMessages where  ISSDAT = {0} and MOVMNT = {1} and INVNO = {2} and ISSYEAR = @ISSYEAR and MCNO = @MCNO", ISSDAT,MOVMNT,INVNO);
+            DataTable dt = helper.executeQuery(sql, new SqlParameter("@ISSYEAR", ISSYEAR), new SqlParameter("@MCNO", MCNO));
             foreach(DataRow dr in dt.Rows)
             {
                 lstMsg.Add(getObject(dr));

@@ -122,6 +122,7 @@ namespace ZalveRix.GUI.Zatca
                 dg.Columns["ISSYEAR"].Visible = false;
                 dg.Columns["UIID"].Visible = false;
                 dg.Columns["REISSUED"].Visible = false;
+                dg.Columns["MCNO"].Visible = false;
 
                 dg.Columns["INVNO"].HeaderText = "الفاتورة";
                 dg.Columns["INVNO"].Width = 85;
@@ -151,16 +152,20 @@ namespace ZalveRix.GUI.Zatca
             }
             else if (RepRes != null && RepRes.Count > 0)
             {
-                int MOVMT = 0, ISSDAT = 0, INVNO = 0;
+                int MOVMT = 0, ISSDAT = 0, INVNO = 0, ISSYEAR = 0, MCNO = 0;
 
                 int.TryParse(dg["MOVMNT", dg.CurrentCell.RowIndex].Value.ToString(), out MOVMT);
                 int.TryParse(dg["ISSDAT", dg.CurrentCell.RowIndex].Value.ToString(), out ISSDAT);
                 int.TryParse(dg["INVNO", dg.CurrentCell.RowIndex].Value.ToString(), out INVNO);
+                int.TryParse(dg["ISSYEAR", dg.CurrentCell.RowIndex].Value.ToString(), out ISSYEAR);
+                int.TryParse(dg["MCNO", dg.CurrentCell.RowIndex].Value.ToString(), out MCNO);
 
                 frmZatcaMessages frm = new frmZatcaMessages();
                 frm.INVNO = INVNO;
                 frm.MOVMNT = MOVMT;
                 frm.ISSDAT = ISSDAT;
+                frm.ISSYEAR = ISSYEAR;
+                frm.MCNO = MCNO;
                 frm.Show();
             }
         }

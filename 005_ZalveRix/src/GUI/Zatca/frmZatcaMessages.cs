@@ -31,8 +31,8 @@ namespace ZalveRix.GUI.Zatca
 
         private void frmZatcaMessages_Load(object sender, EventArgs e)
         {
-            // Only the issue date, movement and invoice number select the messages.
-            dg.DataSource = msgDAL.List(ISSDAT, MOVMNT, INVNO);
+            // The issue date, movement, invoice number, year and machine select the messages.
+            dg.DataSource = msgDAL.List(ISSDAT, MOVMNT, INVNO, ISSYEAR, MCNO);
             FFormat();
             _dgResult = dg;
             ReportTitle = Text;
