@@ -214,7 +214,8 @@ namespace POS
             // This is the amount due minus card, not the cash typed, so it is nonzero whenever
             // card is below the amount due.
             CASH = ((Total + TAX1AMT + VATLIN) - _Card);
-            Discount = _Disc;
+            // _Disc was read again as typed, so a percentage is turned into its amount once more.
+            Discount = InvoiceTools.getDiscAmount(DBL.AppSetting.DISCTYPE, InvOrgTotal, _Disc);
             Net = Total + TAX1AMT + VATLIN;
         }
 

@@ -63,6 +63,7 @@ namespace Tests.Pos
                 Set(f, "txtDiscount", "10");
                 Assert.Equal(180m, D(f, "txtTotal"));
                 Assert.Equal(207m, D(f, "txtNet"));
+                Assert.Equal(20m, f.Discount);             // 10 % of 200, as an amount
             });
         }
 
