@@ -72,12 +72,23 @@ namespace Tests.Screens
             }
         }
 
+        /// <summary>The database as the screens reach it, which a test can take away for a while.</summary>
+        sealed class Switch : ST.DAL.IDataBase.IDataBase
+        {
+            readonly string cs;
+            public bool Down;
+            public Switch(string cs) { this.cs = cs; }
+            public string getConnectionString() => Down ? "Data Source=127.0.0.1,1;Initial Catalog=down;User ID=sa;Password=sa;Connect Timeout=2;" : cs;
+        }
+
         [Fact]
         public void CustomerAccountFromCardEditCancelSearch()
         {
             using (var db = Start(false, false, true))
             using (var main = Main())
             {
+                var link = new Switch(db.Db);
+                DAL.cSingletone.db = link;
                 Q(db, "INSERT INTO CustomersTable (Account_ID, Customer_Name, Customer_Mobile, VATNO, IdentificationCode, CityName) VALUES (0, N'شركة النور', '0500000001', '311111111111113', 'TIN', N'جدة')");
                 int linked = new DAL.Accounting.Accounts().FSave(new Entity.Accounting.cAccounts { Account_Number = 120150, Account_Name = "مؤسسة البدر", Acc_Desc = 2, parentid = 2 });
                 Q(db, "INSERT INTO CustomersTable (Account_ID, Customer_Name) VALUES (" + linked + ", N'مؤسسة البدر')");
@@ -96,6 +107,11 @@ namespace Tests.Screens
                 Click(f, "btnEdit");
                 Assert.True(Txt(f, "txtAccount_Name").Enabled);
                 Txt(f, "txtAccount_Name").Text = "شركة النور الحديثة";
+                // A save the database does not take keeps the account: saving again updates it, adding none.
+                link.Down = true;
+                Click(f, "btnSave");
+                Assert.Contains("الرجاء التحقق من البيانات", Toasts());
+                link.Down = false;
                 Click(f, "btnSave");
                 Assert.Equal("شركة النور الحديثة|شركة النور الحديثة|4", Q(db, "SELECT CONCAT(a.Account_Name, '|', c.Customer_Name, '|', (SELECT COUNT(*) FROM AccountsTable)) FROM CustomersTable c JOIN AccountsTable a ON a.Account_ID = c.Account_ID WHERE c.Customer_ID = 1"));
                 Click(f, "btnCancel");

@@ -42,8 +42,8 @@ namespace Tests.Screens
 
         static frmCheckEInvoice Open(frmMain main) => (frmCheckEInvoice)Ui.Open(main, "الإعدادات", "التحقق من الفواتير الإلكترونية");
 
-        /// <summary>Presses "تنفيذ", answering Yes to the count it asks about; gives the question (null: none).</summary>
-        static string Run(frmCheckEInvoice f)
+        /// <summary>Presses "تنفيذ", answering the count it asks about (Yes unless told); gives the question (null: none).</summary>
+        static string Run(frmCheckEInvoice f, DialogResult answer = DialogResult.Yes)
         {
             string text = null;
             Ui.Modal(() => Ui.Click(f, "btnShow"), m =>
@@ -53,7 +53,7 @@ namespace Tests.Screens
                 // Mono's window context posts a worker's progress and completion to the first window thread
                 // of the process (the program has one, the tests several): here they come back to this one.
                 System.Threading.SynchronizationContext.SetSynchronizationContext(new Ui.OnThread(f));
-                m.DialogResult = DialogResult.Yes;
+                m.DialogResult = answer;
             });
             return text;
         }
@@ -92,21 +92,26 @@ namespace Tests.Screens
                     var f = Open(main);
                     Ui.Get<TextBox>(Ui.Get<Control>(f, "dtFrom"), "txtDate").Text = "2025/03/01";
                     Ui.Get<TextBox>(Ui.Get<Control>(f, "dtTo"), "txtDate").Text = "2025/03/31";
+                    Assert.Equal("يوجد عدد 0", Run(f, DialogResult.No));     // no operation ticked: no invoice
                     Ui.Get<CheckBox>(f, "checkBox1").Checked = true;   // cash sale (3)
                     Ui.Get<CheckBox>(f, "checkBox2").Checked = true;   // credit sale (7)
                     Assert.Equal("يوجد عدد 2", Run(f));
+                    var show = Ui.Get<Button>(f, "btnShow");
+                    Assert.False(show.Enabled);                          // no second run while this one works
 
                     var manual = Ui.Get<Button>(f, "btnManulUpdate");
                     var until = DateTime.Now.AddSeconds(60);
                     while (!manual.Visible && DateTime.Now < until) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
                     Assert.True(manual.Visible);
+                    Assert.True(show.Enabled);
+                    var grid = Ui.Get<DataGridView>(f, "dgResult");
+                    Assert.Equal(2, grid.Rows.Cast<DataGridViewRow>().Count(r => !r.IsNewRow));   // shown as the check ends
                     Assert.False(string.IsNullOrEmpty(cCookies.CCSID?.binarySecurityToken));
                     var bar = Ui.Get<ProgressBar>(f, "progressBar1");
                     Assert.Equal(2, bar.Maximum);
                     Assert.Equal(2, bar.Value);
 
                     manual.PerformClick();
-                    var grid = Ui.Get<DataGridView>(f, "dgResult");
                     var rows = grid.Rows.Cast<DataGridViewRow>().Where(r => !r.IsNewRow).ToList();
                     Assert.Equal(2, rows.Count);
                     Assert.All(rows, r => Assert.True(Guid.TryParse(r.Cells["UUID"].Value.ToString(), out _)));

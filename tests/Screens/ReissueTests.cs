@@ -69,7 +69,7 @@ namespace Tests.Screens
                 // Reserved and signed; the licence request is under way.
                 Assert.Equal("الفحص · جارٍ", Stages(re)[1]);
                 var reserved = (Guid)Sql(db, "SELECT NewUUID FROM EInvoiceReissue WHERE TransactionID = @p0 AND CompletedAtUtc IS NULL", id);
-                string xml = File.ReadAllText(Path.Combine(app, "EINV", "2025321.xml"));
+                string xml = File.ReadAllText(Path.Combine(app, "EINV", "2025-3-1-21.xml"));
                 Assert.Equal(reserved.ToString(), Regex.Match(xml, "<cbc:UUID>(.*?)</cbc:UUID>").Groups[1].Value);
                 Assert.NotEqual(Guid.Parse(old), reserved);
                 Assert.Contains("<cbc:ID>ICV</cbc:ID><cbc:UUID>" + icv + "</cbc:UUID>", Regex.Replace(xml, @">\s+<", "><"));

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 using ZalveRix;
@@ -25,6 +26,21 @@ namespace Tests.Ui
                 ((Button)f.Controls.Find("btnExit", false)[0]).PerformClick();
                 Application.DoEvents();
                 Assert.True(f.IsDisposed);
+            }
+        }
+
+        /// <summary>The theme gives a tab control's pages the card colour, a page added later too.</summary>
+        [Fact]
+        public void ThemeGivesTabPagesTheCardColour()
+        {
+            using (var f = new Form())
+            {
+                var tabs = new TabControl();
+                tabs.TabPages.Add(new TabPage("أ"));
+                f.Controls.Add(tabs);
+                ThemeManager.Apply(f);
+                tabs.TabPages.Add(new TabPage("ب"));
+                Assert.All(tabs.TabPages.Cast<TabPage>(), t => Assert.Equal(AppTheme.Card, t.BackColor));
             }
         }
     }

@@ -274,6 +274,7 @@ namespace ZalveRix.DB
 
                 }
             }
+            disConnect();
 
 
 
@@ -516,6 +517,7 @@ namespace ZalveRix.DB
 
                 }
             }
+            disConnect();
 
 
 
@@ -564,7 +566,7 @@ namespace ZalveRix.DB
                     for (int i = 0; i < rec.Rows.Count; i++)
                     {
                         decimal ItemQtyinUnite = decimal.Parse(rec.Rows[i]["Item_Qty"].ToString()) * decimal.Parse(rec.Rows[i]["QtyinUnite"].ToString());
-                        decimal ItemPriceinUnite = decimal.Parse(rec.Rows[i]["Item_Price"].ToString()) / (QtyCnt * ItemQtyinUnite);
+                        decimal ItemPriceinUnite = QtyCnt * ItemQtyinUnite == 0 ? 0 : decimal.Parse(rec.Rows[i]["Item_Price"].ToString()) / (QtyCnt * ItemQtyinUnite);
 
                         decimal Item_Price = 0;
                         decimal QtyinUnite = 0;

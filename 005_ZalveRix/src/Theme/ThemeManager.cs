@@ -147,9 +147,13 @@ namespace ZalveRix.Theme
                     c.BackColor = AppTheme.Surface;
                     break;
 
-                // FlowLayoutPanel and TableLayoutPanel derive from Panel, and StatusStrip and
-                // MenuStrip derive from ToolStrip, so their cases must stay above the base-type
+                // FlowLayoutPanel, TableLayoutPanel and TabPage derive from Panel, and StatusStrip
+                // and MenuStrip derive from ToolStrip, so their cases must stay above the base-type
                 // case; the compiler rejects a case that an earlier one already covers.
+                case TabPage tab:
+                    tab.BackColor = AppTheme.Card;
+                    break;
+
                 case FlowLayoutPanel _:
                     c.BackColor = AppTheme.Primary;
                     break;
@@ -311,7 +315,7 @@ namespace ZalveRix.Theme
                 iconColor = Color.FromArgb(239, 83, 80);
             }
             // 4. PRINT (Purple)
-            else if (btnNameLower.Contains("print"))
+            else if (btnNameLower.Contains("print") && !btnNameLower.Contains("printvalididity"))
             {
                 icon = IconChar.Print;
                 iconColor = Color.FromArgb(149, 117, 205);
@@ -517,7 +521,6 @@ namespace ZalveRix.Theme
                 string name = System.Diagnostics.Process.GetCurrentProcess().ProcessName.ToLowerInvariant();
 
                 return name == "devenv"
-                       || name.Contains("vshost")
                        || name.Contains("designtoolsserver")
                        || name.Contains("xdesproc")
                        || name == "blend";

@@ -90,10 +90,12 @@ namespace ZalveRix.GUI.Accounts
             {
                 setObject();
                 // A positive returned ID counts as success. Add_Card must run after this because
-                // cards are matched and linked by Account_ID.
-                AccObj.Account_ID = AccDAL.FSave(AccObj);
-                if (AccObj.Account_ID > 0)
+                // cards are matched and linked by Account_ID. A failed save keeps the account's ID,
+                // so saving again updates it rather than adding another.
+                int savedID = AccDAL.FSave(AccObj);
+                if (savedID > 0)
                 {
+                    AccObj.Account_ID = savedID;
                     FControl(false);
                     Add_Card(AccObj);
                     User_Message.Show("تمت العملية بنجاح", null, ToastType.Success);

@@ -227,11 +227,11 @@ namespace ZalveRix.GUI.Zatca
         {
             int Sent = 0, NotSent = 0;
 
-            // Any item whose STATUS is not true counts as not sent.
+            // Any item whose STATUS is not true, a missing one included, counts as not sent.
             foreach (object item in RepRes)
             {
                 dynamic x = ObjectTools.ToDynamic(item);
-                if (x.STATUS == true)
+                if (x.STATUS is bool && x.STATUS)
                     Sent += 1;
                 else
                     NotSent += 1;
@@ -277,8 +277,13 @@ namespace ZalveRix.GUI.Zatca
             }
             else if (notSent)
             {
-                // STATUS converts to 0 for false, so this keeps the unsent items.
-                List<object> modified = RepRes.Where(x => Convert.ToInt32(x.GetType().GetProperty("STATUS").GetValue(x)) == 0).ToList();
+                // STATUS converts to 0 for false, so this keeps the unsent items; a DBNull STATUS
+                // is unsent too, as getCounts counts it.
+                List<object> modified = RepRes.Where(x =>
+                {
+                    object v = x.GetType().GetProperty("STATUS").GetValue(x);
+                    return v == DBNull.Value || Convert.ToInt32(v) == 0;
+                }).ToList();
                 BingSr.DataSource = modified;
             }
             else

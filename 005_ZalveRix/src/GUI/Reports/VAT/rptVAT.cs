@@ -334,6 +334,7 @@ namespace ZalveRix.GUI.Reports.VAT
             form.AcceptButton = close;
             form.CancelButton = close;
             form.ShowDialog(this);
+            form.Dispose();
         }
         /// <summary>
         /// Sums the purchase and sales groups by movement code, then writes them to the text boxes

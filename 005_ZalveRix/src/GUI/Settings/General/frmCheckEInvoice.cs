@@ -131,8 +131,9 @@ namespace ZalveRix.GUI.Settings.General
                         OPMS += cnt.Tag.ToString() + ",";
                 }
                 // Drops the trailing comma. Checkboxes are read in the order they were added
-                // (checkBox4 first), so ticking checkBox1 and checkBox2 gives "7,3".
-                OPMS = OPMS.Remove(OPMS.Length - 1, 1);
+                // (checkBox4 first), so ticking checkBox1 and checkBox2 gives "7,3"; none ticked
+                // gives "", which lists no invoice.
+                if (OPMS.Length > 0) OPMS = OPMS.Remove(OPMS.Length - 1, 1);
                 btnShow.Enabled = false;
                 var OB = new DBL.ZATCA.Onboarding();
                 OB.VATObj = DBL.VAT.VATOBJ;
@@ -170,16 +171,23 @@ namespace ZalveRix.GUI.Settings.General
                     lbl.ForeColor = System.Drawing.Color.DarkRed;
                 }
             }
-            // Also reached immediately after RunWorkerAsync returns, before the worker finishes.
-            btnShow.Enabled = true;
+            // Also reached immediately after RunWorkerAsync returns: the button stays off until the
+            // worker has finished, so a second run cannot start over the lists it reads.
+            btnShow.Enabled = !bgP.IsBusy;
         }
 
         private void bgP_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
             try
             {
+                btnShow.Enabled = true;
+                // A failed call stops the check: the results so far are shown, with the error.
+                if (e.Error != null)
+                    DBL.User_Message.Show(e.Error.Message, null, DBL.ToastV2.ToastType.Error);
                 btnManulUpdate.Visible = true;
                 dgResult.DataSource = Results;
+                // Start made a new Results list, so the binding source is pointed at it.
+                BgSr.DataSource = Results;
                 dgResult.DataSource = BgSr;
                 dgResult.Refresh();
                 DG_Format();
